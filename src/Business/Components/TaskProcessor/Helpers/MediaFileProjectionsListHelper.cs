@@ -1,0 +1,23 @@
+namespace CYDANO.Business.Components.TaskProcessor.Helpers
+{
+    #region Using Directives
+
+    using System.Collections.Generic;
+    using Shared.Data;
+
+    #endregion
+
+    public class MediaFileProjectionsListHelper
+    {
+        public static MediaFileProjection GetById(int id, IEnumerable<MediaFileProjection> mediaFileProjections)
+        {
+            foreach (MediaFileProjection mediaFileProjection in mediaFileProjections)
+            {
+                if (mediaFileProjection.Id == id)
+                    return mediaFileProjection;
+            }
+
+            return null;
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using System.IO;
+
+namespace CYDANO.Business.Helpers
+{
+    public class StreamHelper
+    {
+        public static void CopyStream(Stream input, Stream output, int bytesToRead)
+        {
+            byte[] buffer = new byte[4096];
+
+            while (bytesToRead > 0)
+            {
+                int read = buffer.Length <= bytesToRead ? buffer.Length : bytesToRead;
+                int r = input.Read(buffer, 0, read);
+
+                bytesToRead -= r;
+
+                if (r <= 0)
+                    throw new Exception("Unexpected end of stream");
+
+                output.Write(buffer, 0, r);
+            }
+        }
+    }
+}

@@ -1,0 +1,84 @@
+#region
+
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text.RegularExpressions;
+using CYDANO.Business.Helpers;
+using CYDANO.Shared.Data.MovieFinder;
+
+#endregion
+
+namespace CYDANO.Business.Components.MovieFinder.Solutions
+    {
+    /// <summary>
+    ///   http://www.googlevideo.com/
+    /// </summary>
+    public class GoogleVideoSolution
+        {
+        #region Methods
+
+        private string GetGoogleRequestUrl(string docIdString)
+            {
+            return "http://video.google.com/docinfo?"
+                   + Uri.EscapeDataString(@"{""docid"":""" + docIdString + @""",""hl"":""en"",""title_len"":128,""desc_len"":1024}");
+            }
+
+        public Movie GetMovie(string url, string pageContent)
+            {
+            string docIdString = null;
+
+            var regex = new Regex("docid=(.+?)(?:$|&)");
+            Match match = regex.Match(url);
+
+            if (!match.Success || string.IsNullOrEmpty(match.Groups[1].Value))
+                {
+                regex = new Regex("(?:&|\\?)vid=(.+?)(?:$|&)");
+                match = regex.Match(url);
+
+                if (!match.Success || string.IsNullOrEmpty(match.Groups[1].Value))
+                    return null;
+
+                docIdString = match.Groups[1].Value;
+                }
+            else
+                docIdString = match.Groups[1].Value;
+
+            var request = (HttpWebRequest) WebRequest.Create(GetGoogleRequestUrl(docIdString));
+            request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
+
+            var reader = new StreamReader(request.GetResponse().GetResponseStream());
+
+            string content = reader.ReadToEnd();
+            reader.Close();
+
+            // Contains success node, apparently not needed:
+            new Regex("\"success\":true").IsMatch(content);
+
+            string description = RegexHelper.GetRegExResult("\"Description\":\"(.+?)\",", content, false);
+            string title = RegexHelper.GetRegExResult("\"Title\":\"(.+?)\",", content, false);
+
+            var list = new List<string>();
+
+            var regex2 = new Regex("videoUrl=(.+?)\\\\");
+            for (Match match2 = regex2.Match(content); match2.Success; match2 = match2.NextMatch())
+                {
+                if (!string.IsNullOrEmpty(match2.Groups[1].Value))
+                    list.Add(match2.Groups[1].Value);
+                }
+
+            if (list.Count == 0)
+                return null;
+
+            return new Movie
+                       {
+                           MovieUrl = Uri.UnescapeDataString(list[0]),
+                           Name = title,
+                           Description = description
+                       };
+            }
+
+        #endregion
+        }
+    }

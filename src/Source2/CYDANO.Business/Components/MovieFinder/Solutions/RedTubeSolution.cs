@@ -1,0 +1,53 @@
+#region
+
+using System.Text.RegularExpressions;
+using CYDANO.Shared.Data.MovieFinder;
+
+#endregion
+
+namespace CYDANO.Business.Components.MovieFinder.Solutions
+    {
+    /// <summary>
+    ///   http://www.redtube.com/
+    /// </summary>
+    public class RedTubeSolution
+        {
+        #region Methods
+
+        public Movie GetMovie(string url, string pageContent)
+            {
+            var regex = new Regex("so\\.addParam\\(\\\"flashvars\\\",\\\"(.+?)\\\"\\)");
+            Match match = regex.Match(pageContent);
+
+            if (!match.Success)
+                return null;
+
+            string movieData = match.Groups[1].Value;
+
+            regex = new Regex("hashlink=(.*?)(?:\\&.*?|$)");
+            match = regex.Match(movieData);
+            if (!match.Success)
+                return null;
+
+            string movie = match.Groups[1].Value;
+            if (string.IsNullOrEmpty(movie))
+                return null;
+
+            movie = System.Uri.UnescapeDataString(movie);
+
+            regex = new Regex("<h1 class=\"videoTitle\">(.*?)</h1>");
+            match = regex.Match(pageContent);
+
+            string name = match.Groups[1].Value;
+
+            var m = new Movie();
+            m.MovieUrl = movie;
+            m.Name = string.IsNullOrEmpty(name) ? "Unknown" : name;
+            m.Description = m.Name;
+
+            return m;
+            }
+
+        #endregion
+        }
+    }

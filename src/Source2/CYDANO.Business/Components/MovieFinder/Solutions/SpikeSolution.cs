@@ -1,0 +1,107 @@
+#region
+
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text.RegularExpressions;
+using System.Xml;
+using CYDANO.Shared.Data.MovieFinder;
+
+#endregion
+
+namespace CYDANO.Business.Components.MovieFinder.Solutions
+    {
+    /// <summary>
+    ///   http://www.spike.com/
+    /// </summary>
+    public class SpikeSolution
+        {
+        #region Methods
+
+        public Movie GetMovie(string url, string pageContent)
+            {
+            try
+                {
+                var regex = new Regex("ifilmId=(\\d+)");
+                Match match;
+
+                var list = new List<string>();
+
+                for (match = regex.Match(pageContent); match.Success; match = match.NextMatch())
+                    {
+                    if (!list.Contains(match.Groups[1].Value))
+                        list.Add(match.Groups[1].Value);
+                    }
+
+                if (list.Count == 0)
+                    return null;
+
+                string id = list[0];
+
+                return GenerateMovie(id, pageContent);
+                }
+            catch (Exception)
+                {
+                return null;
+                }
+            }
+
+        public Movie GenerateMovie(string id, string pageContent)
+            {
+            if (string.IsNullOrEmpty(id))
+                return null;
+
+            try
+                {
+                var movie = new Movie();
+
+                var doc = new XmlDocument();
+                var doc2 = new XmlDocument();
+
+                var web = (HttpWebRequest) WebRequest.Create(@"http://www.spike.com/ui/xml/mediaplayer/mediagen.groovy?videoId=" + id);
+                web.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
+                doc.Load(web.GetResponse().GetResponseStream());
+
+                var web2 = (HttpWebRequest) WebRequest.Create(@"http://www.spike.com/ui/xml/mediaplayer/config.groovy?ifilmId=" + id);
+                web2.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
+                doc2.Load(web2.GetResponse().GetResponseStream());
+
+                movie.MovieUrl = doc.GetElementsByTagName("video")[0]["item"]["rendition"]["src"].InnerText;
+
+                string title = null;
+                try
+                    {
+                    title = doc2.GetElementsByTagName("configuration")[0]["gui"]["share"]["embed"]["title"].InnerText;
+                    }
+                catch (Exception)
+                    {
+                    }
+
+                if (string.IsNullOrEmpty(title))
+                    {
+                    try
+                        {
+                        title =
+                            new Regex("<meta name=\"title\" content=\"(.+?)\" />").Match(pageContent).Groups[1].Value.Replace("&#039;", "'").
+                                                                                  Replace("&#034;", "\"");
+                        }
+                    catch (Exception)
+                        {
+                        }
+                    }
+
+                movie.Name = string.IsNullOrEmpty(title) ? @"unknown" : title;
+                movie.Description = "unknown";
+
+                return movie;
+                }
+            catch (Exception)
+                {
+                return null;
+                }
+            }
+
+        #endregion
+        }
+    }
