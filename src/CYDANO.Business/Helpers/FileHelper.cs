@@ -20,7 +20,7 @@ namespace CYDANO.Business.Helpers
             if (string.IsNullOrEmpty(appName))
                 return null;
 
-            var folderName = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\" + appName;
+            var folderName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), appName);
 
             if (createIfNotExists)
                 CreateFolderIfNotExists(folderName);

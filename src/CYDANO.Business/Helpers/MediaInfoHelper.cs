@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using MediaLibrary.AVLib;
 using MediaLibrary.Helpers;
-using CYDANO.Shared.Data.Enums;
+using AVEnums = MediaLibrary.AVLib.Data.AVEnums;
 using CYDANO.Shared.Data.Gui;
 
 using System.Runtime.InteropServices;

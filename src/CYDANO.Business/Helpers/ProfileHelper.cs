@@ -90,7 +90,7 @@ namespace CYDANO.Business.Helpers
                                 new ConvertationSettings(
                                     FormatId.Mp4,
                                     new VideoSettings(
-                                        VideoCodecId.Copy,
+                                        VideoCodecId.StreamCopy,
                                         Resolution.SameAsSource,
                                         Bitrate.SameAsSource,
                                         Framerate.SameAsSource,
@@ -98,7 +98,7 @@ namespace CYDANO.Business.Helpers
                                         false
                                     ),
                                     new AudioSettings(
-                                        AudioCodecId.Copy,
+                                        AudioCodecId.StreamCopy,
                                         Bitrate.SameAsSource,
                                         SampleRate.SameAsSource,
                                         Channels.SameAsSource

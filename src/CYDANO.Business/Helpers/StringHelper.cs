@@ -22,19 +22,19 @@ namespace CYDANO.Business.Helpers
         {
             switch (mediaType)
             {
-                case AVMediaType.Video:
+                case AVMediaType.AVMEDIA_TYPE_VIDEO:
                     return "Video";
 
-                case AVMediaType.Audio:
+                case AVMediaType.AVMEDIA_TYPE_AUDIO:
                     return "Audio";
 
-                case AVMediaType.Data:
+                case AVMediaType.AVMEDIA_TYPE_DATA:
                     return "Data";
 
-                case AVMediaType.Subtitle:
+                case AVMediaType.AVMEDIA_TYPE_SUBTITLE:
                     return "Subtitle";
 
-                case AVMediaType.Attachment:
+                case AVMediaType.AVMEDIA_TYPE_ATTACHMENT:
                     return "Attachment";
 
                 default:

@@ -310,18 +310,18 @@ namespace CYDANO.Business.Components.Converter
             }
 
             // удаление потока
-            if (videoSettings.CodecId == VideoCodecId.None)
+            if (videoSettings.CodecId == VideoCodecId.NoVideoStream)
             {
                 return "-vn ";
             }
 
             // копирование потока
-            if (videoSettings.CodecId == VideoCodecId.Copy)
+            if (videoSettings.CodecId == VideoCodecId.StreamCopy)
             {
                 return "-vcodec copy ";
             }
 
-            string vcString = videoSettings.CodecId != VideoCodecId.Source ? GuiHelper.GetVideoCodec(videoSettings.CodecId).ShortName : string.Empty;
+            string vcString = videoSettings.CodecId != VideoCodecId.SameAsSource ? GuiHelper.GetVideoCodec(videoSettings.CodecId).ShortName : string.Empty;
             string rFrameRatesString = !videoSettings.Framerate.IsSameAsSource ? videoSettings.Framerate.ToString(true) : string.Empty;
             Resolution sizeObj = !videoSettings.Resolution.IsSameAsSource ? videoSettings.Resolution : new Resolution();
             string sizesString = string.Empty;
@@ -348,7 +348,7 @@ namespace CYDANO.Business.Components.Converter
 
             // выбор режима обработки настроек видео
             // если пользователь выбрал поток на удаление, или на копирование - то никакой проверки настроек видео не производится
-            if (videoSettings.CodecId == VideoCodecId.Source || videoSettings.Framerate.IsSameAsSource || videoSettings.Resolution.IsSameAsSource || videoSettings.Bitrate.IsSameAsSource)
+            if (videoSettings.CodecId == VideoCodecId.SameAsSource || videoSettings.Framerate.IsSameAsSource || videoSettings.Resolution.IsSameAsSource || videoSettings.Bitrate.IsSameAsSource)
             {
                 if (!mediaFileContext.HasVideoStream)
                 {
@@ -360,14 +360,14 @@ namespace CYDANO.Business.Components.Converter
                     }
 
                     // если в runtime (например, проецируется в массовой конвертации) попался другой тип файла (в котором видео-поток зарезервирован, а использован, допустим, аудио-поток), то "-vn", так как видео-поток уже есть, а параметры этого потока неизвестны
-                    if (videoSettings.CodecId == VideoCodecId.Source)
+                    if (videoSettings.CodecId == VideoCodecId.SameAsSource)
                     {
                         return "- vn";
                     }
                 }
                 else
                 {
-                    if (videoSettings.CodecId == VideoCodecId.Source)
+                    if (videoSettings.CodecId == VideoCodecId.SameAsSource)
                     {
                         // в любом случае, если в этой проекции выбран видео-кодек "Как в источнике"
                         vcString = MarshalHelper.PtrToAVCodec(videoCodecContext.codec).name;
@@ -508,18 +508,18 @@ namespace CYDANO.Business.Components.Converter
             }
 
             // удаление потока
-            if (audioSettings.CodecId == AudioCodecId.None)
+            if (audioSettings.CodecId == AudioCodecId.NoAudioStream)
             {
                 return "-an ";
             }
 
             // копирование потока
-            if (audioSettings.CodecId == AudioCodecId.Copy)
+            if (audioSettings.CodecId == AudioCodecId.StreamCopy)
             {
                 return "-acodec copy ";
             }
 
-            string acString = audioSettings.CodecId != AudioCodecId.Source
+            string acString = audioSettings.CodecId != AudioCodecId.SameAsSource
                            ? GuiHelper.GetAudioCodec(audioSettings.CodecId).ShortName
                            : string.Empty;
 
@@ -539,7 +539,7 @@ namespace CYDANO.Business.Components.Converter
 
             // выбор режима обработки настроек аудио
             // если пользователь выбрал поток на удаление, или на копирование - то никакой проверки настроек аудио не производится
-            if (audioSettings.CodecId == AudioCodecId.Source || audioSettings.SampleRate.IsSameAsSource || audioSettings.Channels.IsSameAsSource || audioSettings.Bitrate.IsSameAsSource)
+            if (audioSettings.CodecId == AudioCodecId.SameAsSource || audioSettings.SampleRate.IsSameAsSource || audioSettings.Channels.IsSameAsSource || audioSettings.Bitrate.IsSameAsSource)
             {
                 if (!mediaFileContext.HasAudioStream)
                 {
@@ -551,14 +551,14 @@ namespace CYDANO.Business.Components.Converter
                     }
 
                     // если в runtime (например, проецируется в массовой конвертации) попался другой тип файла (в котором аудио-поток зарезервирован, а использован, допустим, видео-поток), то "-an", так как аудио-поток уже есть, а параметры этого потока неизвестны
-                    if (audioSettings.CodecId == AudioCodecId.Source)
+                    if (audioSettings.CodecId == AudioCodecId.SameAsSource)
                     {
                         return "- an";
                     }
                 }
                 else
                 {
-                    if (audioSettings.CodecId == AudioCodecId.Source)
+                    if (audioSettings.CodecId == AudioCodecId.SameAsSource)
                     {
                         // в любом случае, если в этой проекции выбран аудио-кодек "Как в источнике"
                         acString = audioCodecContext.codec_name;
@@ -654,11 +654,11 @@ namespace CYDANO.Business.Components.Converter
             }
 
             if (convertationSettings.VideoSettings.CodecId == VideoCodecId.Mjpeg
-                || convertationSettings.VideoSettings.CodecId == VideoCodecId.Mpeg1
-                || convertationSettings.VideoSettings.CodecId == VideoCodecId.Mpeg2
+                || convertationSettings.VideoSettings.CodecId == VideoCodecId.Mpeg1Video
+                || convertationSettings.VideoSettings.CodecId == VideoCodecId.Mpeg2Video
                 || convertationSettings.VideoSettings.CodecId == VideoCodecId.Mpeg4
                 || convertationSettings.VideoSettings.CodecId == VideoCodecId.H263
-                || convertationSettings.VideoSettings.CodecId == VideoCodecId.H264)
+                || convertationSettings.VideoSettings.CodecId == VideoCodecId.H264X264)
             {
                 return string.Format(
                     "{0} ",

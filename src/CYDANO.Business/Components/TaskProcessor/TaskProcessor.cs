@@ -221,7 +221,7 @@ namespace CYDANO.Business.Components.TaskProcessor
             {
                 if (TaskInProgress.Projections.Count > 0)
                 {
-                    Converter.Converter converter = new Converter.Converter(TaskInProgress.Id, TaskInProgress.LocalSource.FileName, TaskInProgress.Projections[0]);
+                    Converter.Converter converter = new Converter.Converter(TaskInProgress.Id, TaskInProgress.LocalSource.FileName, TaskInProgress.Projections[0], UserActionRequieredCallback);
                     TaskInProgress.Projections.RemoveAt(0);
 
                     converter.ProgressChanged += ConverterProgressChanged;
@@ -270,11 +270,11 @@ namespace CYDANO.Business.Components.TaskProcessor
             Downloader.Downloader downloader;
             if (task.WebSource.LastDownloadingResult != null)
             {
-                downloader = new Downloader.Downloader(task.Id, movie.MovieUrl, task.WebSource.TargetFilename, GetOptimalSectionsCount(movie), task.WebSource.LastDownloadingResult);
+                downloader = new Downloader.Downloader(task.Id, movie.MovieUrl, task.WebSource.TargetFilename, GetOptimalSectionsCount(movie), task.WebSource.LastDownloadingResult, UserActionRequieredCallback);
             }
             else
             {
-                downloader = new Downloader.Downloader(task.Id, movie.MovieUrl, task.WebSource.TargetFilename, GetOptimalSectionsCount(movie));
+                downloader = new Downloader.Downloader(task.Id, movie.MovieUrl, task.WebSource.TargetFilename, GetOptimalSectionsCount(movie), UserActionRequieredCallback);
             }
 
 
@@ -291,7 +291,7 @@ namespace CYDANO.Business.Components.TaskProcessor
                 throw new ArgumentNullException("movie");
             }
 
-            if (movie.SolutionId == MovieFinderSolutionId.Undefined)
+            if (movie.SolutionId == MovieFinderSolutionId.UndefinedSlutionId)
             {
                 throw new InvalidOperationException("Unexpected solution type");
             }
@@ -372,7 +372,7 @@ namespace CYDANO.Business.Components.TaskProcessor
             string formatString = string.Empty;
             string lengthString = string.Empty;
 
-            ValidationHelper.ValidationMediaResult validationResult = ValidationHelper.ValidateMediaFile(fileName, out formatString, out lengthString);
+            ValidationHelper.ValidationMediaResult validationResult = ValidationHelper.ValidateMediaFile(fileName, ref formatString, ref lengthString);
 
             switch (validationResult)
             {

@@ -323,7 +323,7 @@ namespace CYDANO.Business.Components.Downloader
             sectionDownloader.RunAsync();
         }
 
-        private void SectionDownloaderCallback(object sender, int sectionId, long bytesDownloaded, ref bool needToContinue)
+        private void SectionDownloaderCallback(object sender, int sectionId, long bytesDownloaded, out bool needToContinue)
         {
             Monitor.Enter(downloaderLock);
 

@@ -7,9 +7,9 @@ namespace CYDANO.Business.Components.TaskProcessor.Helpers
 
     #endregion
 
-    public class MediaFileProjectionsListHelper
+    public static class MediaFileProjectionsListHelper
     {
-        public static MediaFileProjection GetById(int id, IEnumerable<MediaFileProjection> mediaFileProjections)
+        public static MediaFileProjection GetById(this int id, IEnumerable<MediaFileProjection> mediaFileProjections)
         {
             foreach (MediaFileProjection mediaFileProjection in mediaFileProjections)
             {

@@ -4,7 +4,7 @@ using CYDANO.Shared.Data.Downloader;
 
 namespace CYDANO.Business.Components.Downloader.Helpers
 {
-	public class DownloaderDictionaryHelper
+	public static class DownloaderDictionaryHelper
 	{
 		public static bool? IsSectionCompleated(int sectionId, long bytesDownloaded, Dictionary<int, DownloadSection> sectionsDictionary, long? contentLength)
 		{
@@ -163,7 +163,7 @@ namespace CYDANO.Business.Components.Downloader.Helpers
 			return sectionsDictionary[resultSectionId.Value];
 		}
 
-		public static long? GetNextSectionStart(Dictionary<int, DownloadSection> sectionsDictionary, long? contentLength, out long? targetBytesToDownload)
+		public static long? GetNextSectionStart(this Dictionary<int, DownloadSection> sectionsDictionary, long? contentLength, out long? targetBytesToDownload)
 		{
 			if (sectionsDictionary == null)
 			{
@@ -229,7 +229,7 @@ namespace CYDANO.Business.Components.Downloader.Helpers
 			return nextSectionStart;
 		}
 
-		public static long GetBytesDownloadedActual(Dictionary<int, DownloadSection> sectionsDictionary, long? contentLength)
+		public static long GetBytesDownloadedActual(this Dictionary<int, DownloadSection> sectionsDictionary, long? contentLength)
 		{
 			if (sectionsDictionary == null)
 			{
@@ -276,7 +276,7 @@ namespace CYDANO.Business.Components.Downloader.Helpers
 			return bytesDownloaded;
 		}
 
-		public static long GetBytesDownloadedTotal(Dictionary<int, DownloadSection> sectionsDictionary)
+		public static long GetBytesDownloadedTotal(this Dictionary<int, DownloadSection> sectionsDictionary)
 		{
 			if (sectionsDictionary == null)
 			{
@@ -300,7 +300,7 @@ namespace CYDANO.Business.Components.Downloader.Helpers
 			return bytesDownloaded;
 		}
 
-		public static int GetMaxSectionId(Dictionary<int, DownloadSection> sectionsDictionary)
+		public static int GetMaxSectionId(this Dictionary<int, DownloadSection> sectionsDictionary)
 		{
 			if (sectionsDictionary == null)
 			{

@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Text.RegularExpressions;
 using System.Xml;
-using CYDANO.Business.Exceptions;
 using CYDANO.Shared.Data.MovieFinder;
 
 namespace CYDANO.Business.Components.MovieFinder.Solutions

@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Forms;
 using CYDANO.Business.Helpers;
 
 namespace CYDANO.Business.ConsoleWrappers.WrapperBase

@@ -82,7 +82,7 @@ namespace CYDANO.Business.Components.MovieFinder.Solutions
 
                     if (string.IsNullOrEmpty(movie.Description))
                     {
-                        movie.Name = movie.Name;
+                        movie.Description = movie.Name;
                     }
 
                     return movie;

@@ -1,0 +1,31 @@
+namespace CYDANO.Shared.Data.Gui
+{
+    public enum VideoCodecId
+    {
+        NoVideoStream,
+        SameAsSource,
+        StreamCopy,
+        Mpeg4,
+        Mpeg4Ms1,
+        Mpeg4Ms2,
+        Mpeg4Ms3,
+        Mpeg4iPad,
+        H261,
+        H263,
+        H263p,
+        H264X264,
+        Xvid,
+        Flv1,
+        Mjpeg,
+        Mpeg1Video,
+        Mpeg2Video,
+        Wmv1,
+        Wmv2,
+        Rv10,
+        Rv20,
+        Ffv1,
+        Theora,
+        Vorbis,
+        Dv
+    }
+}

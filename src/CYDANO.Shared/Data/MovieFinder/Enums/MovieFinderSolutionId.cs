@@ -1,0 +1,9 @@
+namespace CYDANO.Shared.Data.MovieFinder.Enums
+{
+    public enum MovieFinderSolutionId
+    {
+        UndefinedSlutionId,
+        Youtube,
+        MovieFinderSolution
+    }
+}

@@ -1,0 +1,7 @@
+namespace CYDANO.Shared.Interfaces
+{
+    public interface IAsyncProgress
+    {
+        int? Percents { get; }
+    }
+}
