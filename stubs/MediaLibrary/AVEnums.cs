@@ -3,13 +3,11 @@ namespace MediaLibrary.AVLib.Data.AVEnums
 {
     public enum AVMediaType
     {
-        AVMEDIA_TYPE_UNKNOWN = -1,
         AVMEDIA_TYPE_VIDEO = 0,
         AVMEDIA_TYPE_AUDIO,
         AVMEDIA_TYPE_DATA,
         AVMEDIA_TYPE_SUBTITLE,
-        AVMEDIA_TYPE_ATTACHMENT,
-        AVMEDIA_TYPE_NB
+        AVMEDIA_TYPE_ATTACHMENT
     }
 
     /// <summary>

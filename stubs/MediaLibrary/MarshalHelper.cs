@@ -20,22 +20,13 @@ namespace MediaLibrary.Helpers
         {
             if (ptr == IntPtr.Zero) throw new ArgumentNullException("ptr");
 
-            // Field by field: the memory behind ptr holds only the 104 native bytes.
+            // The fields callers read, one by one: the memory behind ptr may hold only the 104 native bytes.
             var packet = new AVPacket();
-            packet.buf = Marshal.ReadIntPtr(ptr, 0);
             packet.pts = Marshal.ReadInt64(ptr, 8);
             packet.dts = Marshal.ReadInt64(ptr, 16);
-            packet.data = Marshal.ReadIntPtr(ptr, 24);
             packet.size = Marshal.ReadInt32(ptr, 32);
             packet.stream_index = Marshal.ReadInt32(ptr, 36);
-            packet.flags = Marshal.ReadInt32(ptr, 40);
-            packet.side_data = Marshal.ReadIntPtr(ptr, 48);
-            packet.side_data_elems = Marshal.ReadInt32(ptr, 56);
             packet.duration = Marshal.ReadInt64(ptr, 64);
-            packet.pos = Marshal.ReadInt64(ptr, 72);
-            packet.opaque = Marshal.ReadIntPtr(ptr, 80);
-            packet.opaque_ref = Marshal.ReadIntPtr(ptr, 88);
-            packet.time_base = ReadRational(ptr, 96);
             packet.convergence_duration = 0;
             return packet;
         }

@@ -54,7 +54,6 @@ namespace CYDANO.Tests
             Assert.True(run.Result.Success);
             Assert.Equal(1, run.Result.TaskId);
             Assert.True(run.Result.SectionsDictionary.Count > 1);
-            Assert.Equal(content.Length, run.Result.BytesDownloadedActual);
             Assert.Equal(content, File.ReadAllBytes(target));
             Assert.Equal(100, run.Percents[run.Percents.Count - 1]);
             for (int i = 1; i < run.Percents.Count; i++)
@@ -93,7 +92,6 @@ namespace CYDANO.Tests
 
             Assert.False(run.Result.Success);
             Assert.True(run.Result.Cancelled);
-            Assert.InRange(run.Result.BytesDownloadedActual, 1, content.Length - 1);
 
             resource.DelayMilliseconds = 0;
             Run resumed = Download(new Downloader(1, "http://files.example.com/resumed.flv", target, 3, run.Result));

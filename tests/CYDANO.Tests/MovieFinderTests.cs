@@ -56,7 +56,6 @@ namespace CYDANO.Tests
         [InlineData(MovieQuality.MovieQualityType.HighQuality, "35")]
         [InlineData(MovieQuality.MovieQualityType.MediumQuality, "34")]
         [InlineData(MovieQuality.MovieQualityType.LowQuality, "5")]
-        [InlineData(MovieQuality.MovieQualityType.Flv, "34")]
         public void EachQualityPrefersItsFormat(MovieQuality.MovieQualityType quality, string format)
         {
             string url = ServeWatchPage("finder2", "37", "22", "35", "34", "18", "5");

@@ -11,8 +11,6 @@ namespace CYDANO.Shared.Data.Downloader
         private readonly int taskId;
         private readonly bool success;
         private readonly bool cancelled;
-        private readonly long bytesDownloadedActual;
-        private readonly long bytesDownloadedTotal;
         private readonly Dictionary<int, DownloadSection> sectionsDictionary;
         private readonly long? contentLength;
         private readonly bool? serverSupportsPartialContent;
@@ -22,8 +20,6 @@ namespace CYDANO.Shared.Data.Downloader
             this.taskId = taskId;
             this.success = success;
             this.cancelled = cancelled;
-            this.bytesDownloadedActual = bytesDownloadedActual;
-            this.bytesDownloadedTotal = bytesDownloadedTotal;
             this.sectionsDictionary = sectionsDictionary;
             this.contentLength = contentLength;
             this.serverSupportsPartialContent = serverSupportsPartialContent;
@@ -42,16 +38,6 @@ namespace CYDANO.Shared.Data.Downloader
         public bool Cancelled
         {
             get { return cancelled; }
-        }
-
-        public long BytesDownloadedActual
-        {
-            get { return bytesDownloadedActual; }
-        }
-
-        public long BytesDownloadedTotal
-        {
-            get { return bytesDownloadedTotal; }
         }
 
         public Dictionary<int, DownloadSection> SectionsDictionary
