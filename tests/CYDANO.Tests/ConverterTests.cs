@@ -150,6 +150,21 @@ namespace CYDANO.Tests
         }
 
         [Fact]
+        public void SettingsTheEncoderRefusesEndUnsuccessfulWithTheReason()
+        {
+            // the source's AAC audio is mono at about 69 kb/s: the converter asks MP2 for that lower rate, which MP2 refuses
+            string source = TestMedia.MakeMovie(folder, "source.mp4", 1);
+            var audio = new AudioSettings(AudioCodecId.Mp2, new Bitrate(128), SampleRate.SameAsSource, Channels.SameAsSource);
+
+            Run run = Convert(Settings(FormatId.Avi, Video(VideoCodecId.Mpeg4), audio), source, Path.Combine(folder, "target.avi"));
+            TestMedia.Wait(run.Done);
+
+            Assert.False(run.Result.Success);
+            Assert.IsType<ConverterException>(run.Converter.Exception);
+            Assert.Contains("Error while opening encoder for output stream", run.Converter.Exception.Message);
+        }
+
+        [Fact]
         public void CancelEndsARunningConversionAtOnce()
         {
             string source = TestMedia.MakeMovie(folder, "source.mp4", 60, "640x480", "-c:v mpeg4 -c:a aac");
