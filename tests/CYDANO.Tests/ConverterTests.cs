@@ -150,6 +150,19 @@ namespace CYDANO.Tests
         }
 
         [Fact]
+        public void TargetThatCantBeOpenedEndsUnsuccessfulWithTheReason()
+        {
+            string source = TestMedia.MakeMovie(folder, "source.mp4", 1);
+
+            Run run = Convert(ProfileHelper.GetEmbeddedProfiles()[0].ConvertationSettings, source, Path.Combine(folder, "missing", "target.mp4"));
+            TestMedia.Wait(run.Done);
+
+            Assert.False(run.Result.Success);
+            Assert.IsType<ConverterException>(run.Converter.Exception);
+            Assert.Contains("Could not open", run.Converter.Exception.Message);
+        }
+
+        [Fact]
         public void SettingsTheEncoderRefusesEndUnsuccessfulWithTheReason()
         {
             // the source's AAC audio is mono at about 69 kb/s: the converter asks MP2 for that lower rate, which MP2 refuses

@@ -118,6 +118,34 @@ namespace CYDANO.Tests
             Assert.IsType<WebException>(run.Downloader.Exception.InnerException);
         }
 
+        private static SectionDownloadingResult RunSection(SectionDownloader section)
+        {
+            SectionDownloadingResult result = null;
+            var done = new ManualResetEventSlim();
+            section.WorkCompleated += (sender, workResult) => { result = (SectionDownloadingResult)workResult; done.Set(); };
+            TestMedia.Start(section.RunAsync);
+            TestMedia.Wait(done);
+            return result;
+        }
+
+        [Fact]
+        public void SectionFailsWhenTheTransferBreaksAndAsksForAStartPast2GiB()
+        {
+            SiteServer.Resource resource = SiteServer.Instance.Serve("http://files.example.com/broken.flv", content, "video/x-flv");
+            resource.Truncated = true;
+            string target = Path.Combine(folder, "broken.flv");
+            FileProxy.OpenFile(target, true);
+
+            var broken = new SectionDownloader("http://files.example.com/broken.flv", target, 1, 0);
+            Assert.False(RunSection(broken).Success);
+            Assert.IsAssignableFrom<IOException>(broken.Exception);
+
+            // a resumed section of a large file: the server has no such bytes, but is asked for them
+            RunSection(new SectionDownloader("http://files.example.com/broken.flv", target, 2, 3L * 1024 * 1024 * 1024));
+            Assert.Equal("bytes=3221225472-", resource.LastRange);
+            FileProxy.CloseFile(target);
+        }
+
         private static Dictionary<int, DownloadSection> Sections(params DownloadSection[] sections)
         {
             var dictionary = new Dictionary<int, DownloadSection>();

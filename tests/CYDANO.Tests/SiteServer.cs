@@ -39,10 +39,14 @@ namespace CYDANO.Tests
             public byte[] Content;
             public string ContentType = "text/html";
             public bool SupportsRanges = true;
-            /// <summary>Pause after each 64 KB sent</summary>
+            /// <summary>Pause before each 64 KB sent</summary>
             public int DelayMilliseconds;
+            /// <summary>Close the connection halfway through the content</summary>
+            public bool Truncated;
             /// <summary>Requests that asked for a range, as section downloaders do</summary>
             public int RangeRequests;
+            /// <summary>The Range header of the last of them</summary>
+            public string LastRange;
             /// <summary>The bodies of the requests that reached it</summary>
             public readonly List<string> RequestBodies = new List<string>();
         }
@@ -57,6 +61,11 @@ namespace CYDANO.Tests
             var resource = new Resource { Content = content, ContentType = contentType };
             resources[url] = resource;
             return resource;
+        }
+
+        public Resource Get(string url)
+        {
+            return resources[url];
         }
 
         private void Listen()
@@ -110,18 +119,23 @@ namespace CYDANO.Tests
                     if (resource.SupportsRanges && headers.TryGetValue("Range", out range))
                     {
                         Interlocked.Increment(ref resource.RangeRequests);
-                        start = long.Parse(range.Substring("bytes=".Length).Split('-')[0]);
+                        resource.LastRange = range;
+                        if (!long.TryParse(range.Substring("bytes=".Length).Split('-')[0], out start) || start >= resource.Content.Length)
+                        {
+                            Write(stream, "HTTP/1.1 416 Range Not Satisfiable\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                            return;
+                        }
                         status = "206 Partial Content";
                         contentRange = string.Format("Content-Range: bytes {0}-{1}/{2}\r\n", start, resource.Content.Length - 1, resource.Content.Length);
                     }
 
                     Write(stream, string.Format("HTTP/1.1 {0}\r\nContent-Type: {1}\r\nContent-Length: {2}\r\n{3}Connection: close\r\n\r\n",
                         status, resource.ContentType, resource.Content.Length - start, contentRange));
-                    for (long sent = start; sent < resource.Content.Length; sent += 65536)
+                    for (long sent = start; sent < (resource.Truncated ? resource.Content.Length / 2 : resource.Content.Length); sent += 65536)
                     {
-                        stream.Write(resource.Content, (int)sent, (int)Math.Min(65536, resource.Content.Length - sent));
                         if (resource.DelayMilliseconds > 0)
                             Thread.Sleep(resource.DelayMilliseconds);
+                        stream.Write(resource.Content, (int)sent, (int)Math.Min(65536, resource.Content.Length - sent));
                     }
                 }
                 catch (IOException)

@@ -25,6 +25,7 @@ namespace CYDANO.Tests
         {
             public TaskProcessor Processor;
             public IAsyncWorkResult Result;
+            public int Completions;
             public readonly List<string> Events = new List<string>();
             public readonly List<Dictionary<int, int>> Progress = new List<Dictionary<int, int>>();
             public readonly ManualResetEventSlim Done = new ManualResetEventSlim();
@@ -44,7 +45,7 @@ namespace CYDANO.Tests
             run.Processor.ConvertationCompleated += (sender, task, projection) => run.Add(string.Format("converted {0} {1}", task.GuiTaskId, Path.GetFileName(projection.FileName)));
             run.Processor.TaskProcerssorErrorOccurred += (sender, task, exception) => run.Add(string.Format("error {0} {1}", task.GuiTaskId, exception.Message));
             run.Processor.Canceled2 += (sender, task, projection) => run.Add(string.Format("canceled {0}", task.GuiTaskId));
-            run.Processor.WorkCompleated += (sender, result) => { run.Result = result; run.Done.Set(); };
+            run.Processor.WorkCompleated += (sender, result) => { run.Result = result; Interlocked.Increment(ref run.Completions); run.Done.Set(); };
             TestMedia.Start(run.Processor.RunAsync);
             return run;
         }
@@ -103,6 +104,32 @@ namespace CYDANO.Tests
         }
 
         [Fact]
+        public void ConversionsThatCantStartAreReportedAndTheOthersRun()
+        {
+            string source = TestMedia.MakeMovie(folder, "first.mp4", 1);
+            var tasks = new List<Task>(GuiTasksHelper.ConvertGridItemsToTasks(new[] { LocalItem(1, source), LocalItem(2, source), LocalItem(3, source) }, copyToMp4, folder));
+            // the outputs of the first and the last appear meanwhile, and nobody allows overwriting them
+            File.WriteAllText(tasks[0].Projections[0].FileName, "written since");
+            File.WriteAllText(tasks[2].Projections[0].FileName, "written since");
+
+            Run run = Start(tasks);
+            TestMedia.Wait(run.Done);
+
+            Assert.True(run.Result.Success);
+            Assert.Equal(3, run.Events.Count);
+            Assert.StartsWith("error 1 Error converting file", run.Events[0]);
+            Assert.StartsWith("error 3 Error converting file", run.Events[1]);
+            Assert.Equal("converted 2 first copy(1).mp4", run.Events[2]);
+
+            // none can start
+            tasks = new List<Task>(GuiTasksHelper.ConvertGridItemsToTasks(new[] { LocalItem(1, Path.Combine(folder, "gone.mp4")) }, copyToMp4, folder));
+            run = Start(tasks);
+            TestMedia.Wait(run.Done);
+            Assert.False(run.Result.Success);
+            Assert.StartsWith("error 1 Error converting file", Assert.Single(run.Events));
+        }
+
+        [Fact]
         public void WebItemIsDownloadedInSectionsThenConverted()
         {
             string url = MovieFinderTests.ServeWatchPage("tasks1", "18");
@@ -132,6 +159,29 @@ namespace CYDANO.Tests
             string error = Assert.Single(run.Events);
             Assert.StartsWith("error 1 Downloaded mediafile corrupted", error);
             Assert.False(File.Exists(Path.Combine(folder, "web movie.mp4")));
+        }
+
+        [Fact]
+        public void AnEarlyFailedTaskDoesNotEndTheWorkWhileTheNextOneStarts()
+        {
+            string failing = MovieFinderTests.ServeWatchPage("tasks3", "18");
+            string slow = MovieFinderTests.ServeWatchPage("tasks4", "18");
+            SiteServer.Instance.Serve(MovieFinderTests.MovieUrl("tasks4", "18"), File.ReadAllBytes(TestMedia.MakeMovie(folder, "movie.mp4", 3, "640x480", "-c:v mpeg4 -b:v 4M -c:a aac")), "video/mp4").DelayMilliseconds = 20;
+            ICollection<Task> tasks = GuiTasksHelper.ConvertGridItemsToTasks(new[] { WebItem(1, failing), WebItem(2, slow) }, copyToMp4, folder);
+            // the first download fails while the second task's page is still being read
+            SiteServer.Instance.Get(slow).DelayMilliseconds = 1500;
+
+            Run run = Start(tasks);
+            // the second task is downloading: it has no conversion to find or cancel
+            Assert.False(run.Processor.ContainsTask(2));
+            run.Processor.CancelTask(2);
+            TestMedia.Wait(run.Done);
+
+            Assert.True(run.Result.Success);
+            Assert.Equal(1, run.Completions);
+            Assert.Equal(3, run.Events.Count);
+            Assert.StartsWith("error 1 Error downloading file", run.Events[0]);
+            Assert.Equal(new[] { "downloaded 2 MP4 00:00:03", "converted 2 web movie(1).mp4" }, run.Events.GetRange(1, 2));
         }
 
         [Fact]
@@ -166,6 +216,11 @@ namespace CYDANO.Tests
             Assert.Equal("http://www.youtube.com/watch?v=x", task.WebSource.Url);
             Assert.Equal(Path.Combine(folder, "ab c [source].flv"), task.WebSource.TargetFilename);
             Assert.Equal(Path.Combine(folder, "ab c.mp4"), Assert.Single(task.Projections).FileName);
+
+            // items of one name in one batch get a file each
+            var twins = new List<Task>(GuiTasksHelper.ConvertGridItemsToTasks(new[] { web, web, LocalItem(5, Path.Combine(folder, "ab c.avi")) }, copyToMp4, folder));
+            Assert.NotEqual(twins[0].WebSource.TargetFilename, twins[1].WebSource.TargetFilename);
+            Assert.Equal(3, new HashSet<string> { twins[0].Projections[0].FileName, twins[1].Projections[0].FileName, twins[2].Projections[0].FileName }.Count);
 
             var downloadOnly = new ConvertationSettings(FormatId.Mp4, null, null) { SkipConvertation = true };
             Assert.Empty(Assert.Single(GuiTasksHelper.ConvertGridItemsToTasks(new[] { web }, downloadOnly, folder)).Projections);

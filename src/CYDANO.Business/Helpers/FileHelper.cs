@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Reflection;
@@ -27,7 +28,7 @@ namespace CYDANO.Business.Helpers
             return folderName;
         }
 
-        public static string GetUniqueFilename(string folder, string fileName, string extension)
+        public static string GetUniqueFilename(string folder, string fileName, string extension, ICollection<string> takenFileNames)
         {
             if (string.IsNullOrEmpty(folder))
                 throw new ArgumentException("folder");
@@ -40,12 +41,13 @@ namespace CYDANO.Business.Helpers
             var checkFile = Path.Combine(folder, file);
 
             var i = 1;
-            while (File.Exists(checkFile))
+            while (File.Exists(checkFile) || takenFileNames.Contains(checkFile))
             {
                 file = string.Format("{0}({1}).{2}", fileName, i, extension);
                 checkFile = Path.Combine(folder, file);
                 i++;
             }
+            takenFileNames.Add(checkFile);
             return checkFile;
         }
 

@@ -27,14 +27,15 @@ namespace CYDANO.Business.Helpers
                 throw new InvalidOperationException("gridViewItems collection can't be empty");
 
             List<Task> tasks = new List<Task>();
+            List<string> takenFileNames = new List<string>();
             foreach (MainGridViewItem gridViewItem in gridViewItems)
             {
                 ConvertationSettings convertationSettings = gridViewItem.CustomSettings ?? commonConvertationSettings;
 
                 if (gridViewItem.Source == MainGridViewItem.MediaSource.Local)
-                    tasks.Add(GetLocalTask(gridViewItem, convertationSettings, outputFolder));
+                    tasks.Add(GetLocalTask(gridViewItem, convertationSettings, outputFolder, takenFileNames));
                 else if (gridViewItem.Source == MainGridViewItem.MediaSource.Web)
-                    tasks.Add(GetWebTask(gridViewItem, convertationSettings, outputFolder));
+                    tasks.Add(GetWebTask(gridViewItem, convertationSettings, outputFolder, takenFileNames));
                 else
                     throw new InvalidOperationException(string.Format("Invalid source: {0}", gridViewItem.Source));
             }
@@ -42,7 +43,7 @@ namespace CYDANO.Business.Helpers
             return tasks;
         }
 
-        private static Task GetWebTask(MainGridViewItem gridViewItem, ConvertationSettings convertationSettings, string outputFolder)
+        private static Task GetWebTask(MainGridViewItem gridViewItem, ConvertationSettings convertationSettings, string outputFolder, ICollection<string> takenFileNames)
         {
             if (gridViewItem == null) throw new ArgumentNullException("gridViewItem");
             if (convertationSettings == null) throw new ArgumentNullException("convertationSettings");
@@ -62,7 +63,7 @@ namespace CYDANO.Business.Helpers
             //Если файла изначально еще нет, то по указанному url чего-нить будем скачивать.
             if (string.IsNullOrEmpty(gridViewItem.FileName))
             {
-                string sourceFileName = FileHelper.GetUniqueFilename(outputFolder, string.Format("{0} [source]", StringHelper.MakeFileNameSafe(string.Format("{0}", gridViewItem.ShortName))), GetExtensionFromUrlProbe(gridViewItem.MovieUrlProbe));
+                string sourceFileName = FileHelper.GetUniqueFilename(outputFolder, string.Format("{0} [source]", StringHelper.MakeFileNameSafe(string.Format("{0}", gridViewItem.ShortName))), GetExtensionFromUrlProbe(gridViewItem.MovieUrlProbe), takenFileNames);
                 task.WebSource = new WebSource(gridViewItem.Url, sourceFileName, (DownloadingResult)null);
             }
             else
@@ -80,7 +81,7 @@ namespace CYDANO.Business.Helpers
                 MediaFileProjection projection = new MediaFileProjection();
                 projection.Id = 1;
                 projection.ConvertationSettings = convertationSettings;
-                projection.FileName = FileHelper.GetUniqueFilename(outputFolder, StringHelper.MakeFileNameSafe(gridViewItem.ShortName), fileExtension);
+                projection.FileName = FileHelper.GetUniqueFilename(outputFolder, StringHelper.MakeFileNameSafe(gridViewItem.ShortName), fileExtension, takenFileNames);
 
                 task.Projections.Add(projection);
             }
@@ -88,7 +89,7 @@ namespace CYDANO.Business.Helpers
             return task;
         }
 
-        private static Task GetLocalTask(MainGridViewItem gridViewItem, ConvertationSettings convertationSettings, string outputFolder)
+        private static Task GetLocalTask(MainGridViewItem gridViewItem, ConvertationSettings convertationSettings, string outputFolder, ICollection<string> takenFileNames)
         {
             if (gridViewItem == null) throw new ArgumentNullException("gridViewItem");
             if (convertationSettings == null) throw new ArgumentNullException("convertationSettings");
@@ -120,7 +121,7 @@ namespace CYDANO.Business.Helpers
             if (fileOutputDir == null || !Directory.Exists(fileOutputDir))
                 throw new InvalidOperationException("Can't get output directory name");
 
-            projection.FileName = FileHelper.GetUniqueFilename(fileOutputDir, StringHelper.MakeFileNameSafe(gridViewItem.ShortName), fileExtension);
+            projection.FileName = FileHelper.GetUniqueFilename(fileOutputDir, StringHelper.MakeFileNameSafe(gridViewItem.ShortName), fileExtension, takenFileNames);
 
             task.Projections.Add(projection);
 

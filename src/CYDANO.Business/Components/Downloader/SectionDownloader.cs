@@ -128,7 +128,7 @@ namespace CYDANO.Business.Components.Downloader
 
 			if (start != 0)
 			{
-				request.AddRange((int)start);
+				request.AddRange(start);
 			}
 
 			HttpWebResponse response = null;
@@ -230,6 +230,11 @@ namespace CYDANO.Business.Components.Downloader
 
 		private void DownloadWorkerRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
+			if (e.Error != null)
+			{
+				exception = e.Error;
+			}
+
 			if (WorkCompleated != null)
 			{
 				var result = new SectionDownloadingResult(sectionId, !e.Cancelled && (exception == null), e.Cancelled);

@@ -125,9 +125,17 @@ namespace CYDANO.Business.Components.TaskProcessor
         }
         public void RunAsync()
         {
-            foreach (int taskKey in tasksDictionary.Keys)
+            lock (taskProcessorLock)
             {
-                RunTask(tasksDictionary[taskKey]);
+                foreach (int taskKey in tasksDictionary.Keys)
+                {
+                    RunTask(tasksDictionary[taskKey]);
+                }
+
+                if (runningComponents.Count == 0)
+                {
+                    DoWorkCompleated(false);
+                }
             }
         }
 
@@ -206,9 +214,19 @@ namespace CYDANO.Business.Components.TaskProcessor
                         LocalSource = queuedTasks[0].LocalSource
                     };
                 TaskInProgress.Projections.AddRange(queuedTasks[0].Projections);
+                Task task = queuedTasks[0];
                 queuedTasks.RemoveAt(0);
 
-                RunNextConversionProjection();
+                try
+                {
+                    RunNextConversionProjection();
+                }
+                catch (Exception exc)
+                {
+                    TaskInProgress = null;
+                    DoException(task, new TaskProcessorException(string.Format("Error converting file: \"{0}\"", task.LocalSource.FileName), exc));
+                    RunNextConversionTask();
+                }
             }
         }
 
@@ -226,8 +244,8 @@ namespace CYDANO.Business.Components.TaskProcessor
 
                     converter.ProgressChanged += ConverterProgressChanged;
                     converter.WorkCompleated += ConverterWorkCompleated;
-                    runningComponents.Add(converter);
                     converter.RunAsync();
+                    runningComponents.Add(converter);
 
                     return;
                 }
@@ -252,8 +270,9 @@ namespace CYDANO.Business.Components.TaskProcessor
             {
                 AddConversionTaskToQueue(task);
             }
-            catch (Exception)
+            catch (Exception exc)
             {
+                DoException(task, exc);
             }
         }
 
@@ -336,7 +355,8 @@ namespace CYDANO.Business.Components.TaskProcessor
                     {
                         RunConverting(task);
                     }
-                    else if (runningComponents.Count == 0)
+
+                    if (runningComponents.Count == 0)
                     {
                         DoWorkCompleated(true);
                     }
@@ -561,37 +581,43 @@ namespace CYDANO.Business.Components.TaskProcessor
         /// </summary>
         public void CancelAsync()
         {
-            if (cancellationPending || cancelled)
+            IAsync[] components;
+            lock (taskProcessorLock)
             {
-                return;
+                if (cancellationPending || cancelled)
+                {
+                    return;
+                }
+
+                cancellationPending = true;
+                ClearQueue();
+                components = runningComponents.ToArray();
             }
 
-            cancellationPending = true;
-
-            for (int i = runningComponents.Count; i > 0; i--)
+            for (int i = components.Length; i > 0; i--)
             {
-                runningComponents[i - 1].CancelAsync();
+                components[i - 1].CancelAsync();
             }
 
             foreach (int taskKey in tasksDictionary.Keys)
             {
                 OnCanceled2(tasksDictionary[taskKey]);
             }
-
-            ClearQueue();
-            
         }
 
         public bool ContainsTask(int taskId)
         {
-            for (int i = 0; i < runningComponents.Count; i++)
+            lock (taskProcessorLock)
             {
-                Converter.Converter converter = (Converter.Converter) runningComponents[i];
-                int id = GetTaskIdByGuiTaskId(taskId);
-                if (id == -1) return false;
-                if (converter.TaskId.Equals(id))
+                for (int i = 0; i < runningComponents.Count; i++)
                 {
-                    return true;
+                    Converter.Converter converter = runningComponents[i] as Converter.Converter;
+                    int id = GetTaskIdByGuiTaskId(taskId);
+                    if (id == -1) return false;
+                    if (converter != null && converter.TaskId.Equals(id))
+                    {
+                        return true;
+                    }
                 }
             }
             return false;   
@@ -612,16 +638,19 @@ namespace CYDANO.Business.Components.TaskProcessor
 
         public void CancelTask(int taskId)
         {
-            for (int i = 0; i < runningComponents.Count; i++)
+            lock (taskProcessorLock)
             {
-                Converter.Converter converter = (Converter.Converter) runningComponents[i];
-                int id = GetTaskIdByGuiTaskId(taskId);
-                if (id == -1) return;
-
-                if (converter.TaskId.Equals(id))
+                for (int i = 0; i < runningComponents.Count; i++)
                 {
-                    converter.CancelAsync();
-                    return;
+                    Converter.Converter converter = runningComponents[i] as Converter.Converter;
+                    int id = GetTaskIdByGuiTaskId(taskId);
+                    if (id == -1) return;
+
+                    if (converter != null && converter.TaskId.Equals(id))
+                    {
+                        converter.CancelAsync();
+                        return;
+                    }
                 }
             }
         }

@@ -178,6 +178,12 @@ namespace CYDANO.Business.ConsoleWrappers.FFMpegWrapper
                 case FFMpegWrapperMessageType.FileNotFound:
                     Exception = new FFMpegShellFileNotFoundException(args[0]);
                     break;
+                case FFMpegWrapperMessageType.CouldNotOpenFile:
+                    Exception = new FFMpegShellException(string.Format("Could not open '{0}'", args[0]));
+                    break;
+                case FFMpegWrapperMessageType.UnknownFormat:
+                    Exception = new FFMpegShellException(string.Format("{0}: Unknown format", args[0]));
+                    break;
                 case FFMpegWrapperMessageType.MissingArgument:
                     Exception = new FFMpegShellException("missing argument");
                     break;

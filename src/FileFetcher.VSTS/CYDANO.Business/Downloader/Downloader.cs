@@ -212,12 +212,15 @@ namespace CYDANO.Business.Components.Downloader
 
             WorkCompleated += DownloaderWorkCompleated;
 
-            if (!contentLength.HasValue)
+            lock (downloaderLock)
             {
-                AddSectionDownloader(0);
-                return;
+                if (!contentLength.HasValue)
+                {
+                    AddSectionDownloader(0);
+                    return;
+                }
+                RunAllSections();
             }
-            RunAllSections();
         }
 
         private void SectionDownloaderGotResponse(object sender, int sectionId, WebResponseData webReponseData)
@@ -490,10 +493,13 @@ namespace CYDANO.Business.Components.Downloader
 
         public void CancelAsync()
         {
-            cancellationPending = true;
-            foreach (var sectionDownloader in runningSectionDownloaders)
+            lock (downloaderLock)
             {
-                sectionDownloader.CancelAsync();
+                cancellationPending = true;
+                foreach (var sectionDownloader in runningSectionDownloaders)
+                {
+                    sectionDownloader.CancelAsync();
+                }
             }
         }
 
