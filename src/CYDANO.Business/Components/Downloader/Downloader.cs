@@ -223,7 +223,7 @@ namespace CYDANO.Business.Components.Downloader
             }
         }
 
-        private void SectionDownloaderGotResponse(object sender, int sectionId, WebResponseData webReponseData)
+        private void SectionDownloaderGotResponse(object sender, int sectionId, WebResponseData webResponseData)
         {
             lock (downloaderLock)
             {
@@ -231,20 +231,20 @@ namespace CYDANO.Business.Components.Downloader
                 {
                     case 1:
                         {
-                            contentLength = webReponseData.ContentLength;
+                            contentLength = webResponseData.ContentLength;
 
                             if (maxSectionsCount > 1 && contentLength.HasValue && contentLength.GetValueOrDefault() != 0)
                             {
-                                long? start;
-                                long? end = sectionsDictionary.GetNextSectionStart(contentLength, out start);
+                                long? targetBytesToDownload;
+                                long? nextSectionStart = sectionsDictionary.GetNextSectionStart(contentLength, out targetBytesToDownload);
 
-                                if (!end.HasValue)
+                                if (!nextSectionStart.HasValue)
                                 {
                                     AbortDownloadingAsync(new DownloaderException("Can't get next section start"));
                                     return;
                                 }
 
-                                AddSectionDownloader(end.GetValueOrDefault());
+                                AddSectionDownloader(nextSectionStart.GetValueOrDefault());
                             }
                         }
                         break;
@@ -253,9 +253,9 @@ namespace CYDANO.Business.Components.Downloader
                         {
                             if (!serverSupportsPartialContent.HasValue)
                             {
-                                if (webReponseData.ServerSupportsPartialContent.HasValue)
+                                if (webResponseData.ServerSupportsPartialContent.HasValue)
                                 {
-                                    serverSupportsPartialContent = webReponseData.ServerSupportsPartialContent;
+                                    serverSupportsPartialContent = webResponseData.ServerSupportsPartialContent;
                                     if (serverSupportsPartialContent.GetValueOrDefault())
                                     {
                                         RunAllSections();
@@ -426,21 +426,21 @@ namespace CYDANO.Business.Components.Downloader
         {
             for (int numberOfStartedJobs = runningSectionDownloaders.Count; numberOfStartedJobs < maxSectionsCount; numberOfStartedJobs++)
             {
-                long? start;
-                long? end = sectionsDictionary.GetNextSectionStart(contentLength, out start);
+                long? targetBytesToDownload;
+                long? nextSectionStart = sectionsDictionary.GetNextSectionStart(contentLength, out targetBytesToDownload);
 
-                if (!end.HasValue || !start.HasValue)
+                if (!nextSectionStart.HasValue || !targetBytesToDownload.HasValue)
                 {
                     AbortDownloadingAsync(new DownloaderException("Can't get next section start"));
                     return;
                 }
 
-                if (start.GetValueOrDefault() < MinSectionSize && runningSectionDownloaders.Count != 0)
+                if (targetBytesToDownload.GetValueOrDefault() < MinSectionSize && runningSectionDownloaders.Count != 0)
                 {
                     return;
                 }
 
-                AddSectionDownloader(end.GetValueOrDefault());
+                AddSectionDownloader(nextSectionStart.GetValueOrDefault());
             }
         }
 
@@ -470,20 +470,20 @@ namespace CYDANO.Business.Components.Downloader
 
         private IAsyncProgress GetDownloadProgress()
         {
-            var downloadinggProgress = new DownloadingProgress { TaskId = taskId };
+            var downloadingProgress = new DownloadingProgress { TaskId = taskId };
 
-            downloadinggProgress.BytesDownloaded = sectionsDictionary.GetBytesDownloadedActual(contentLength);
+            downloadingProgress.BytesDownloaded = sectionsDictionary.GetBytesDownloadedActual(contentLength);
 
-            downloadinggProgress.Speed = MathHelper.GetSpeed(downloadingStartTime, downloadinggProgress.BytesDownloaded - predownloadedBytes);
+            downloadingProgress.Speed = MathHelper.GetSpeed(downloadingStartTime, downloadingProgress.BytesDownloaded - predownloadedBytes);
 
             if (!contentLength.HasValue)
             {
-                return downloadinggProgress;
+                return downloadingProgress;
             }
 
-            downloadinggProgress.Percents = (int)MathHelper.GetPercents(downloadinggProgress.BytesDownloaded, contentLength.GetValueOrDefault());
+            downloadingProgress.Percents = (int)MathHelper.GetPercents(downloadingProgress.BytesDownloaded, contentLength.GetValueOrDefault());
 
-            return downloadinggProgress;
+            return downloadingProgress;
         }
 
         private void DownloaderWorkCompleated(object sender, IAsyncWorkResult result)

@@ -101,11 +101,11 @@ namespace CYDANO.Business.Components.TaskProcessor
             {
                 if (!guiTaskToTasksDictionary.ContainsKey(task.GuiTaskId))
                 {
-                    List<int> list = new List<int>();
+                    List<int> taskIds = new List<int>();
 
-                    list.Add(task.Id);
+                    taskIds.Add(task.Id);
 
-                    guiTaskToTasksDictionary.Add(task.GuiTaskId, list);
+                    guiTaskToTasksDictionary.Add(task.GuiTaskId, taskIds);
 
                     continue;
                 }
@@ -605,16 +605,16 @@ namespace CYDANO.Business.Components.TaskProcessor
             }
         }
 
-        public bool ContainsTask(int taskId)
+        public bool ContainsTask(int guiTaskId)
         {
             lock (taskProcessorLock)
             {
                 for (int i = 0; i < runningComponents.Count; i++)
                 {
                     Converter.Converter converter = runningComponents[i] as Converter.Converter;
-                    int id = GetTaskIdByGuiTaskId(taskId);
-                    if (id == -1) return false;
-                    if (converter != null && converter.TaskId.Equals(id))
+                    int taskId = GetTaskIdByGuiTaskId(guiTaskId);
+                    if (taskId == -1) return false;
+                    if (converter != null && converter.TaskId.Equals(taskId))
                     {
                         return true;
                     }
@@ -636,17 +636,17 @@ namespace CYDANO.Business.Components.TaskProcessor
             return -1;
         }
 
-        public void CancelTask(int taskId)
+        public void CancelTask(int guiTaskId)
         {
             lock (taskProcessorLock)
             {
                 for (int i = 0; i < runningComponents.Count; i++)
                 {
                     Converter.Converter converter = runningComponents[i] as Converter.Converter;
-                    int id = GetTaskIdByGuiTaskId(taskId);
-                    if (id == -1) return;
+                    int taskId = GetTaskIdByGuiTaskId(guiTaskId);
+                    if (taskId == -1) return;
 
-                    if (converter != null && converter.TaskId.Equals(id))
+                    if (converter != null && converter.TaskId.Equals(taskId))
                     {
                         converter.CancelAsync();
                         return;

@@ -209,13 +209,13 @@ namespace CYDANO.Business.ConsoleWrappers.FFMpegWrapper
                     (outputStreamHeaderReceived ? outputStreamsDictionary : inputStreamsDictionary).Add(string.Format("{0}.{1}", args[0], args[1]), new[] { args[2], args[3] });
                     break;
                 case FFMpegWrapperMessageType.InvalidEncoderParameters:
-                    string string1 = null;
-                    string[] outValue;
-                    if (outputStreamsDictionary.TryGetValue(string.Format("{0}.{1}", args[0], args[1]), out outValue))
-                        string1 = string.Format("{0}, {1}", outValue[0], outValue[1]);
+                    string streamDescription = null;
+                    string[] streamParams;
+                    if (outputStreamsDictionary.TryGetValue(string.Format("{0}.{1}", args[0], args[1]), out streamParams))
+                        streamDescription = string.Format("{0}, {1}", streamParams[0], streamParams[1]);
 
                     Exception = new FFMpegShellException(
-                        string.Format("Error while opening encoder for output stream #{0}.{1}{2}Maybe incorrect parameters such as bit_rate, rate, width or height", args[0], args[1], string1 == null ? "\r\n" : string.Format(":\r\n{0}\r\n", string1)));
+                        string.Format("Error while opening encoder for output stream #{0}.{1}{2}Maybe incorrect parameters such as bit_rate, rate, width or height", args[0], args[1], streamDescription == null ? "\r\n" : string.Format(":\r\n{0}\r\n", streamDescription)));
                     break;
             }
             
@@ -256,7 +256,7 @@ namespace CYDANO.Business.ConsoleWrappers.FFMpegWrapper
                 case FFMpegWrapperMessageType.ConvertationDone:
                     return convertationDoneRegex;
                 case FFMpegWrapperMessageType.ScreenshotReceived:
-                    return screehshotReceivedRegex;
+                    return screenshotReceivedRegex;
                 case FFMpegWrapperMessageType.CouldNotOpenFile:
                     return couldNotOpenFileRegex;
                 case FFMpegWrapperMessageType.FileNotFound:
@@ -416,7 +416,7 @@ namespace CYDANO.Business.ConsoleWrappers.FFMpegWrapper
             MessageReceived(this, FFMpegWrapperMessageType.Unknown, null);
         }
 
-        private static readonly Regex screehshotReceivedRegex = new Regex(@"video:*");
+        private static readonly Regex screenshotReceivedRegex = new Regex(@"video:*");
         #endregion
 
 

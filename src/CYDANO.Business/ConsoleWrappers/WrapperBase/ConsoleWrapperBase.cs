@@ -95,7 +95,7 @@ namespace CYDANO.Business.ConsoleWrappers.WrapperBase
             this.process.BeginErrorReadLine();
         }
 
-        protected abstract void ReadMessage(string messageStringString);
+        protected abstract void ReadMessage(string messageString);
 
 
         private void processExited(object sender, EventArgs e)

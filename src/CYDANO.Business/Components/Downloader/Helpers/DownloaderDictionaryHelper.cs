@@ -87,9 +87,9 @@ namespace CYDANO.Business.Components.Downloader.Helpers
 			long previousSectionStartValue = -1;
 			int? resultSectionId = null;
 
-			foreach (var section in sectionsDictionary.Keys)
+			foreach (var sectionId in sectionsDictionary.Keys)
 			{
-				var currentSection = sectionsDictionary[section];
+				var currentSection = sectionsDictionary[sectionId];
 
 				if ((currentSection.Start < seek) && (currentSection.Start > previousSectionStartValue))
 				{
@@ -144,9 +144,9 @@ namespace CYDANO.Business.Components.Downloader.Helpers
 			long nextSectionStartValue = contentLength.Value + 1;
 			int? resultSectionId = null;
 
-			foreach (var section in sectionsDictionary.Keys)
+			foreach (var sectionId in sectionsDictionary.Keys)
 			{
-				var currentSection = sectionsDictionary[section];
+				var currentSection = sectionsDictionary[sectionId];
 
 				if ((currentSection.Start > seek) && (currentSection.Start < nextSectionStartValue))
 				{

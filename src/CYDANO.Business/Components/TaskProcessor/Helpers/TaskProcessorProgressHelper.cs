@@ -82,8 +82,8 @@ namespace CYDANO.Business.Components.TaskProcessor.Helpers
                     }
                     else
                     {
-                        bool haveLocalSource = task.WebSource != null && task.LocalSource == null;
-                        convertingPercent = mediaFileProjection.ConvertingPercents ?? (haveLocalSource ? 0 : DefaultPercentsIfNotAvailable); // if we cannot show percents due to lack of WebSource -> show 0
+                        bool waitingForDownload = task.WebSource != null && task.LocalSource == null;
+                        convertingPercent = mediaFileProjection.ConvertingPercents ?? (waitingForDownload ? 0 : DefaultPercentsIfNotAvailable); // if we cannot show percents due to lack of WebSource -> show 0
                     }
 
                     tasksPercent += convertingPercent * (1.0f / filesCount);
