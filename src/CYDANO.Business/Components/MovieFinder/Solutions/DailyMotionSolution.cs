@@ -80,9 +80,9 @@ namespace CYDANO.Business.Components.MovieFinder.Solutions
                 string highestUrl = null;
                 int highestVal = 0;
 
-                foreach (var url1 in urls)
+                foreach (var candidateUrl in urls)
                     {
-                    string sizeString = RegexHelper.GetRegExResult("(\\d+?)x\\d+", url1, true);
+                    string sizeString = RegexHelper.GetRegExResult("(\\d+?)x\\d+", candidateUrl, true);
 
                     var size = 0;
                     if (!string.IsNullOrEmpty(sizeString))
@@ -98,7 +98,7 @@ namespace CYDANO.Business.Components.MovieFinder.Solutions
 
                         if (size > highestVal)
                             {
-                            highestUrl = url1;
+                            highestUrl = candidateUrl;
                             highestVal = size;
                             }
                         }

@@ -59,21 +59,21 @@ namespace CYDANO.Business.Components.MovieFinder.Solutions
             string description = RegexHelper.GetRegExResult("\"Description\":\"(.+?)\",", content, false);
             string title = RegexHelper.GetRegExResult("\"Title\":\"(.+?)\",", content, false);
 
-            var list = new List<string>();
+            var videoUrls = new List<string>();
 
-            var regex2 = new Regex("videoUrl=(.+?)\\\\");
-            for (Match match2 = regex2.Match(content); match2.Success; match2 = match2.NextMatch())
+            var videoUrlRegex = new Regex("videoUrl=(.+?)\\\\");
+            for (Match videoUrlMatch = videoUrlRegex.Match(content); videoUrlMatch.Success; videoUrlMatch = videoUrlMatch.NextMatch())
                 {
-                if (!string.IsNullOrEmpty(match2.Groups[1].Value))
-                    list.Add(match2.Groups[1].Value);
+                if (!string.IsNullOrEmpty(videoUrlMatch.Groups[1].Value))
+                    videoUrls.Add(videoUrlMatch.Groups[1].Value);
                 }
 
-            if (list.Count == 0)
+            if (videoUrls.Count == 0)
                 return null;
 
             return new Movie
                        {
-                           MovieUrl = Uri.UnescapeDataString(list[0]),
+                           MovieUrl = Uri.UnescapeDataString(videoUrls[0]),
                            Name = title,
                            Description = description
                        };

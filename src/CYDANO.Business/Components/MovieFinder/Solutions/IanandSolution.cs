@@ -13,9 +13,7 @@ namespace CYDANO.Business.Components.MovieFinder.Solutions
 
         public Movie GetMovie(string url, string pageContent, bool hdIfPossible)
             {
-            var movie = new Movie();
-
-            movie = GenerateMovie(pageContent, hdIfPossible);
+            var movie = GenerateMovie(pageContent, hdIfPossible);
 
             if (movie == null || string.IsNullOrEmpty(movie.MovieUrl))
                 {
@@ -48,7 +46,7 @@ namespace CYDANO.Business.Components.MovieFinder.Solutions
                 regex = new Regex("<param\\s+name=\"movie\"\\s+value=\"(.+?)\"", RegexOptions.Singleline);
                 match = regex.Match(pageContent);
                 string youTubeUrl = match.Groups[1].Value;
-                string eUrl;
+                string watchUrl;
 
                 if (!string.IsNullOrEmpty(youTubeUrl))
                     {
@@ -56,9 +54,9 @@ namespace CYDANO.Business.Components.MovieFinder.Solutions
                     match = regex.Match(youTubeUrl);
                     if (match.Success)
                         {
-                        eUrl = match.Groups[1].Value + @"watch?v=" + match.Groups[2].Value;
+                        watchUrl = match.Groups[1].Value + @"watch?v=" + match.Groups[2].Value;
 
-                        throw new System.NotSupportedException("YouTube videos are not supported: " + eUrl);
+                        throw new System.NotSupportedException("YouTube videos are not supported: " + watchUrl);
                         }
                     }
                 }

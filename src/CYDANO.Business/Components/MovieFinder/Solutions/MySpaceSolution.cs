@@ -58,25 +58,25 @@ namespace CYDANO.Business.Components.MovieFinder.Solutions
 
                 doc.Load(web.GetResponse().GetResponseStream()); 
 
-                XmlNode n1 = doc.GetElementsByTagName("media:content")[0];
-                XmlNode n2 = doc.GetElementsByTagName("myspace:RTMPE")[0];
+                XmlNode mediaContentNode = doc.GetElementsByTagName("media:content")[0];
+                XmlNode rtmpeNode = doc.GetElementsByTagName("myspace:RTMPE")[0];
 
-                XmlAttribute attr1 = n1?.Attributes["url"];
-                XmlAttribute attr2 = n2?.Attributes["url"];
+                XmlAttribute mediaContentUrlAttribute = mediaContentNode?.Attributes["url"];
+                XmlAttribute rtmpeUrlAttribute = rtmpeNode?.Attributes["url"];
 
-                var val1 = attr1?.Value;
-                var val2 = attr2?.Value;
+                var mediaContentUrl = mediaContentUrlAttribute?.Value;
+                var rtmpeUrl = rtmpeUrlAttribute?.Value;
 
-                if (string.IsNullOrEmpty(val1) && string.IsNullOrEmpty(val2))
+                if (string.IsNullOrEmpty(mediaContentUrl) && string.IsNullOrEmpty(rtmpeUrl))
                     return null;
 
-                if (string.IsNullOrEmpty(val1) && !string.IsNullOrEmpty(val2))
+                if (string.IsNullOrEmpty(mediaContentUrl) && !string.IsNullOrEmpty(rtmpeUrl))
                     {
-                    movie.MovieUrl = val2;
+                    movie.MovieUrl = rtmpeUrl;
                     }
                 else
                     {
-                    movie.MovieUrl = val1;
+                    movie.MovieUrl = mediaContentUrl;
                     }
 
                 movie.Name = doc.GetElementsByTagName("item")[0]["title"].InnerText;

@@ -29,23 +29,23 @@ namespace CYDANO.Business.Components.MovieFinder.Solutions
             if (!match.Success)
                 return null;
 
-            string movie = match.Groups[1].Value;
-            if (string.IsNullOrEmpty(movie))
+            string movieUrl = match.Groups[1].Value;
+            if (string.IsNullOrEmpty(movieUrl))
                 return null;
 
-            movie = System.Uri.UnescapeDataString(movie);
+            movieUrl = System.Uri.UnescapeDataString(movieUrl);
 
             regex = new Regex("<h1 class=\"videoTitle\">(.*?)</h1>");
             match = regex.Match(pageContent);
 
             string name = match.Groups[1].Value;
 
-            var m = new Movie();
-            m.MovieUrl = movie;
-            m.Name = string.IsNullOrEmpty(name) ? "Unknown" : name;
-            m.Description = m.Name;
+            var movie = new Movie();
+            movie.MovieUrl = movieUrl;
+            movie.Name = string.IsNullOrEmpty(name) ? "Unknown" : name;
+            movie.Description = movie.Name;
 
-            return m;
+            return movie;
             }
 
         #endregion

@@ -26,18 +26,18 @@ namespace CYDANO.Business.Components.MovieFinder.Solutions
                 var regex = new Regex("ifilmId=(\\d+)");
                 Match match;
 
-                var list = new List<string>();
+                var ifilmIds = new List<string>();
 
                 for (match = regex.Match(pageContent); match.Success; match = match.NextMatch())
                     {
-                    if (!list.Contains(match.Groups[1].Value))
-                        list.Add(match.Groups[1].Value);
+                    if (!ifilmIds.Contains(match.Groups[1].Value))
+                        ifilmIds.Add(match.Groups[1].Value);
                     }
 
-                if (list.Count == 0)
+                if (ifilmIds.Count == 0)
                     return null;
 
-                string id = list[0];
+                string id = ifilmIds[0];
 
                 return GenerateMovie(id, pageContent);
                 }
@@ -56,23 +56,23 @@ namespace CYDANO.Business.Components.MovieFinder.Solutions
                 {
                 var movie = new Movie();
 
-                var doc = new XmlDocument();
-                var doc2 = new XmlDocument();
+                var mediaGenDocument = new XmlDocument();
+                var configDocument = new XmlDocument();
 
-                var web = (HttpWebRequest) WebRequest.Create(@"http://www.spike.com/ui/xml/mediaplayer/mediagen.groovy?videoId=" + id);
-                web.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
-                doc.Load(web.GetResponse().GetResponseStream());
+                var mediaGenRequest = (HttpWebRequest) WebRequest.Create(@"http://www.spike.com/ui/xml/mediaplayer/mediagen.groovy?videoId=" + id);
+                mediaGenRequest.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
+                mediaGenDocument.Load(mediaGenRequest.GetResponse().GetResponseStream());
 
-                var web2 = (HttpWebRequest) WebRequest.Create(@"http://www.spike.com/ui/xml/mediaplayer/config.groovy?ifilmId=" + id);
-                web2.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
-                doc2.Load(web2.GetResponse().GetResponseStream());
+                var configRequest = (HttpWebRequest) WebRequest.Create(@"http://www.spike.com/ui/xml/mediaplayer/config.groovy?ifilmId=" + id);
+                configRequest.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
+                configDocument.Load(configRequest.GetResponse().GetResponseStream());
 
-                movie.MovieUrl = doc.GetElementsByTagName("video")[0]["item"]["rendition"]["src"].InnerText;
+                movie.MovieUrl = mediaGenDocument.GetElementsByTagName("video")[0]["item"]["rendition"]["src"].InnerText;
 
                 string title = null;
                 try
                     {
-                    title = doc2.GetElementsByTagName("configuration")[0]["gui"]["share"]["embed"]["title"].InnerText;
+                    title = configDocument.GetElementsByTagName("configuration")[0]["gui"]["share"]["embed"]["title"].InnerText;
                     }
                 catch (Exception)
                     {

@@ -106,15 +106,15 @@ namespace CYDANO.Business.Components.MovieFinder.Solutions
 
                 if (!string.IsNullOrEmpty(playlistPath))
                 {
-                    var xmlDocument2 = new XmlDocument();
-                    var request2 = (HttpWebRequest) WebRequest.Create(playlistPath);
-                    request2.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
+                    var playlistDocument = new XmlDocument();
+                    var playlistRequest = (HttpWebRequest) WebRequest.Create(playlistPath);
+                    playlistRequest.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
 
-                    xmlDocument2.Load(request2.GetResponse().GetResponseStream());
+                    playlistDocument.Load(playlistRequest.GetResponse().GetResponseStream());
 
-                    var fileLocationNodes = xmlDocument2.GetElementsByTagName("filelocation");
-                    var titleNodes = xmlDocument2.GetElementsByTagName("title");
-                    var descriptionNodes = xmlDocument2.GetElementsByTagName("description");
+                    var fileLocationNodes = playlistDocument.GetElementsByTagName("filelocation");
+                    var titleNodes = playlistDocument.GetElementsByTagName("title");
+                    var descriptionNodes = playlistDocument.GetElementsByTagName("description");
 
                     if (fileLocationNodes.Count == 0)
                     {

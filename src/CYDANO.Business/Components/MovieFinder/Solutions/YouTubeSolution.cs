@@ -191,12 +191,12 @@ namespace CYDANO.Business.Components.MovieFinder.Solutions
 
                         for (int i = 0; i != parsedMaps.Length; i++)
                         {
-                            string[] temp = parsedMaps[i].Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+                            string[] mapParts = parsedMaps[i].Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
 
-                            if (temp.Length != lengthOfFormat)
+                            if (mapParts.Length != lengthOfFormat)
                                 break;
 
-                            formats.Add(temp[0]);
+                            formats.Add(mapParts[0]);
                         }
 
                         if (formats.Count == parsedMaps.Length)
