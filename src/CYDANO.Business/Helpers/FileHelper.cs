@@ -12,7 +12,7 @@ namespace CYDANO.Business.Helpers
         
         public static string GetApplicationDirectory()
         {
-            return (string)ConfigurationManager.AppSettings["appPath"] ?? Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            return ConfigurationManager.AppSettings["appPath"] ?? Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
         }
 
         public static string GetAppCommonFolder(bool createIfNotExists)

@@ -63,8 +63,8 @@ namespace CYDANO.Business.Helpers
             //Если файла изначально еще нет, то по указанному url чего-нить будем скачивать.
             if (string.IsNullOrEmpty(gridViewItem.FileName))
             {
-                string sourceFileName = FileHelper.GetUniqueFilename(outputFolder, string.Format("{0} [source]", StringHelper.MakeFileNameSafe(string.Format("{0}", gridViewItem.ShortName))), GetExtensionFromUrlProbe(gridViewItem.MovieUrlProbe), takenFileNames);
-                task.WebSource = new WebSource(gridViewItem.Url, sourceFileName, (DownloadingResult)null);
+                string sourceFileName = FileHelper.GetUniqueFilename(outputFolder, string.Format("{0} [source]", StringHelper.MakeFileNameSafe(gridViewItem.ShortName)), GetExtensionFromUrlProbe(gridViewItem.MovieUrlProbe), takenFileNames);
+                task.WebSource = new WebSource(gridViewItem.Url, sourceFileName, null);
             }
             else
             {

@@ -34,19 +34,19 @@ namespace CYDANO.Business.Helpers
             var hasVideo = reader.HasVideoStream;
             var hasAudio = reader.HasAudioStream;
 
-            var videoStream = hasVideo ? reader.GetVideoStreamIndex() : -1;
-            var audioStream = hasAudio ? reader.GetAudioStreamIndex() : -1;
+            var videoStreamIndex = hasVideo ? reader.GetVideoStreamIndex() : -1;
+            var audioStreamIndex = hasAudio ? reader.GetAudioStreamIndex() : -1;
 
 
             while (AVLibInterop.av_read_frame(format_ptr, packet_ptr) >= 0)
             {
                 var packet = MarshalHelper.PtrToAVPacket(packet_ptr);
                 var type = packet.stream_index.ToString();
-                if (hasVideo && packet.stream_index == videoStream)
+                if (hasVideo && packet.stream_index == videoStreamIndex)
                 {
                     type = "video";
                 }
-                if (hasAudio && packet.stream_index == audioStream)
+                if (hasAudio && packet.stream_index == audioStreamIndex)
                 {
                     type = "audio";
                 }
@@ -124,14 +124,14 @@ namespace CYDANO.Business.Helpers
 
         private static void AppendStreamInfo(List<MediaInfoItem> resultList, AVFormatContext formatContext, int streamIndex)
         {
-            var videoStream = MarshalHelper.PtrToAVStream(formatContext.streams[streamIndex]);
+            var stream = MarshalHelper.PtrToAVStream(formatContext.streams[streamIndex]);
             var aspectRatio = new AVRational();
             aspectRatio.num = 0;
-            resultList.Add(new MediaInfoItem("Stream index", videoStream.index, false));
+            resultList.Add(new MediaInfoItem("Stream index", stream.index, false));
 
-            if (videoStream.codec != IntPtr.Zero)
+            if (stream.codec != IntPtr.Zero)
             {
-                var codecContext = MarshalHelper.PtrToAVCodecContext(videoStream.codec);
+                var codecContext = MarshalHelper.PtrToAVCodecContext(stream.codec);
                 if (codecContext.codec != IntPtr.Zero)
                 {
                     var codec = MarshalHelper.PtrToAVCodec(codecContext.codec);
@@ -183,21 +183,21 @@ namespace CYDANO.Business.Helpers
 
             if ((iformat.flags & 8) != 0)
             {
-                resultList.Add(new MediaInfoItem("Id", string.Format("0x{0}", videoStream.id.ToString("X"))));
+                resultList.Add(new MediaInfoItem("Id", string.Format("0x{0}", stream.id.ToString("X"))));
             }
-            resultList.Add(new MediaInfoItem("Real base framerate", string.Format("{0}/{1}", videoStream.r_frame_rate.num, videoStream.r_frame_rate.den)));
-            resultList.Add(new MediaInfoItem("Average framerate", string.Format("{0}/{1}", videoStream.avg_frame_rate.num, videoStream.avg_frame_rate.den)));
+            resultList.Add(new MediaInfoItem("Real base framerate", string.Format("{0}/{1}", stream.r_frame_rate.num, stream.r_frame_rate.den)));
+            resultList.Add(new MediaInfoItem("Average framerate", string.Format("{0}/{1}", stream.avg_frame_rate.num, stream.avg_frame_rate.den)));
 
-            resultList.Add(new MediaInfoItem("Time base", string.Format("{0}/{1}", videoStream.time_base.num, videoStream.time_base.den)));
-            resultList.Add(new MediaInfoItem("Start time", StringHelper.AVTimeToString(AVLibInterop.av_rescale_q(videoStream.start_time, videoStream.time_base, AVConstants.AV_TIME_BASE_Q))));
-            resultList.Add(new MediaInfoItem("Duration", StringHelper.AVTimeToString(AVLibInterop.av_rescale_q(videoStream.duration, videoStream.time_base, AVConstants.AV_TIME_BASE_Q))));
-            if (videoStream.nb_frames != 0)
+            resultList.Add(new MediaInfoItem("Time base", string.Format("{0}/{1}", stream.time_base.num, stream.time_base.den)));
+            resultList.Add(new MediaInfoItem("Start time", StringHelper.AVTimeToString(AVLibInterop.av_rescale_q(stream.start_time, stream.time_base, AVConstants.AV_TIME_BASE_Q))));
+            resultList.Add(new MediaInfoItem("Duration", StringHelper.AVTimeToString(AVLibInterop.av_rescale_q(stream.duration, stream.time_base, AVConstants.AV_TIME_BASE_Q))));
+            if (stream.nb_frames != 0)
             {
-                resultList.Add(new MediaInfoItem("Number of frames", videoStream.nb_frames, true));
+                resultList.Add(new MediaInfoItem("Number of frames", stream.nb_frames, true));
             }
             var metadata = new List<AVMetadataTag>();
             var ptr = IntPtr.Zero;
-            while ((ptr = AVLibInterop.av_metadata_get(videoStream.metadata, "", ptr, 2)) != IntPtr.Zero)
+            while ((ptr = AVLibInterop.av_metadata_get(stream.metadata, "", ptr, 2)) != IntPtr.Zero)
             {
                 metadata.Add(MarshalHelper.PtrToAVMetadataTag(ptr));
             }

@@ -63,7 +63,7 @@ namespace CYDANO.Business.Helpers
             return profile;
         }
 
-        public static bool IsProfileNameExists(string pofileName)
+        public static bool IsProfileNameExists(string profileName)
         {
             ProfileRepository profileRepository = new ProfileRepository();
             ProfileCollection profiles = profileRepository.GetAll();
@@ -73,7 +73,7 @@ namespace CYDANO.Business.Helpers
 
             foreach (Profile profile in profiles)
             {
-                if (profile.Name == pofileName)
+                if (profile.Name == profileName)
                     return true;
             }
 

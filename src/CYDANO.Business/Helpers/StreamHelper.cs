@@ -11,15 +11,15 @@ namespace CYDANO.Business.Helpers
 
             while (bytesToRead > 0)
             {
-                int read = buffer.Length <= bytesToRead ? buffer.Length : bytesToRead;
-                int r = input.Read(buffer, 0, read);
+                int chunkSize = buffer.Length <= bytesToRead ? buffer.Length : bytesToRead;
+                int bytesRead = input.Read(buffer, 0, chunkSize);
 
-                bytesToRead -= r;
+                bytesToRead -= bytesRead;
 
-                if (r <= 0)
+                if (bytesRead <= 0)
                     throw new Exception("Unexpected end of stream");
 
-                output.Write(buffer, 0, r);
+                output.Write(buffer, 0, bytesRead);
             }
         }
     }

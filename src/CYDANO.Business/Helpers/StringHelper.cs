@@ -285,19 +285,19 @@ namespace CYDANO.Business.Helpers
         /// <summary>
         /// Возвращает строковое представление битрейта.
         /// </summary>
-        /// <param name="bytes">Битрейт в bps.</param>
+        /// <param name="bitrate">Битрейт в bps.</param>
         /// <returns>Строковое представление битрейта.</returns>
-        public static string BitrateToString(long bytes)
+        public static string BitrateToString(long bitrate)
         {
             string[] qualifiers = { "GBit/s", "MBit/s", "KBit/s", "Bit/s" };
             long divider = (long)Math.Pow(1000, qualifiers.Length - 1);//GBit
 
             foreach (string qualifier in qualifiers)
             {
-                if (bytes > divider)
+                if (bitrate > divider)
                 {
                     return string.Format("{0:##.##} {1}",
-                       (decimal)bytes / (decimal)divider, qualifier);
+                       (decimal)bitrate / (decimal)divider, qualifier);
                 }
 
                 divider /= 1000;
@@ -329,10 +329,10 @@ namespace CYDANO.Business.Helpers
             string timeString = timeSpan.ToString();
 
             int index = timeString.IndexOf(".");
-            int hundreedthsSymbols = index + 3;
+            int hundredthsLength = index + 3;
 
-            if (index >= 0 && timeString.Length > hundreedthsSymbols)
-                return timeString.Substring(0, hundreedthsSymbols);
+            if (index >= 0 && timeString.Length > hundredthsLength)
+                return timeString.Substring(0, hundredthsLength);
 
             return timeString;
         }

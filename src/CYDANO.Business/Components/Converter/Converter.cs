@@ -323,8 +323,8 @@ namespace CYDANO.Business.Components.Converter
 
             string vcString = videoSettings.CodecId != VideoCodecId.SameAsSource ? GuiHelper.GetVideoCodec(videoSettings.CodecId).ShortName : string.Empty;
             string rFrameRatesString = !videoSettings.Framerate.IsSameAsSource ? videoSettings.Framerate.ToString(true) : string.Empty;
-            Resolution sizeObj = !videoSettings.Resolution.IsSameAsSource ? videoSettings.Resolution : new Resolution();
-            string sizesString = string.Empty;
+            Resolution resolution = !videoSettings.Resolution.IsSameAsSource ? videoSettings.Resolution : new Resolution();
+            string resolutionString = string.Empty;
             string bitrateValueString = !videoSettings.Bitrate.IsSameAsSource && !videoSettings.Bitrate.IsFixed ? videoSettings.Bitrate.ToString(true) : string.Empty;
 
             bool ignoreBitrateValue = false;
@@ -401,7 +401,7 @@ namespace CYDANO.Business.Components.Converter
             }
 
             // если пользовательский битрейт больше, чем битрейт источника, то "как и в источнике"
-            if (!ignoreBitrateValue && ConversionUtilities.IsFirstBitrateBigger((double)(videoSettings.Bitrate.Value.Num / videoSettings.Bitrate.Value.Den * 1000), (double)bitrateFromSource))
+            if (!ignoreBitrateValue && ConversionUtilities.IsFirstBitrateBigger(videoSettings.Bitrate.Value.Num / videoSettings.Bitrate.Value.Den * 1000, bitrateFromSource))
             {
                 ignoreBitrateValue = true;
             }
@@ -416,13 +416,13 @@ namespace CYDANO.Business.Components.Converter
                 
             if (!ignoreFramerate)
             {
-                double frameRateFromSource = 0;
-                double frameRateChoices = 0;
-                frameRateFromSource = (double)videoSettings.Framerate.Value.Num / (double)videoSettings.Framerate.Value.Den;
-                frameRateChoices = (double)videoStream.r_frame_rate.num / (double)videoStream.r_frame_rate.den;
+                double userFrameRate = 0;
+                double sourceFrameRate = 0;
+                userFrameRate = (double)videoSettings.Framerate.Value.Num / (double)videoSettings.Framerate.Value.Den;
+                sourceFrameRate = (double)videoStream.r_frame_rate.num / (double)videoStream.r_frame_rate.den;
 
                 // если пользовательский framerate хоть больше, чем framerate источника...
-                if (frameRateFromSource > frameRateChoices && frameRateFromSource > frameRateChoices)
+                if (userFrameRate > sourceFrameRate && userFrameRate > sourceFrameRate)
                 {
                     // то "как в источнике"
                     ignoreFramerate = true;
@@ -448,24 +448,24 @@ namespace CYDANO.Business.Components.Converter
                   if (!videoSettings.FixedResolution)
                   {
                      // адаптация разрешения под размер источника
-                     sizeObj = ConversionUtilities.AdjustResolution(
+                     resolution = ConversionUtilities.AdjustResolution(
                         videoSettings.Resolution,
                         new Resolution(videoCodecContext.width, videoCodecContext.height));
                   }
                   else
                   {
                      // иначе - то, что выбрал пользователь
-                     sizeObj = videoSettings.Resolution;
+                     resolution = videoSettings.Resolution;
                   }
                }
             }
 
             if (ignoreResolution)
             {
-               sizeObj = new Resolution(videoCodecContext.width, videoCodecContext.height);
+               resolution = new Resolution(videoCodecContext.width, videoCodecContext.height);
             }
 
-            sizesString = sizeObj.ToString(true);
+            resolutionString = resolution.ToString(true);
 
             // расчет пропорций сторон для корректного изменения геометрии видео-потока, исходя из вычисленных пользовательских настроек
             int widthAfter = 0, heightAfter = 0;
@@ -486,10 +486,10 @@ namespace CYDANO.Business.Components.Converter
                 "-vcodec {0} -r {1} -s {2}{3}{4} -vf setdar={5} -aspect {6} ",
                 vcString, // vcString - first param
                 rFrameRatesString, // second param
-                sizesString, // third param
+                resolutionString, // third param
                 videoSettings.Bitrate.IsFixed ? string.Empty : string.Format(" -b {0}", bitrateValueString),
                 videoSettings.Deinterlace ? " -deinterlace" : string.Empty,
-                sizeObj.Width.ToString() + ":" + sizeObj.Height.ToString(),
+                resolution.Width.ToString() + ":" + resolution.Height.ToString(),
                 widthAfter.ToString() + ":" + heightAfter.ToString());
 
             return codecString;
