@@ -1,8 +1,10 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using CYDANO.Business.ConsoleWrappers.FFMpegWrapper;
+using CYDANO.Business.ConsoleWrappers.FFMpegWrapper.Exceptions;
 using CYDANO.Business.Helpers;
 using CYDANO.Shared.Data.Gui;
 using CYDANO.Shared.Data.MovieFinder.Enums;
@@ -39,6 +41,15 @@ namespace CYDANO.Tests
         }
 
         [Fact]
+        public void SizesRatesAndTimesAreShownInTheirUnits()
+        {
+            Assert.Equal("1 KB", StringHelper.SizeToString(1024));
+            Assert.Equal("1 KBit/s", StringHelper.BitrateToString(1000));
+            Assert.Equal("1.02:03:04.56", StringHelper.TimeSpanToString(new TimeSpan(1, 2, 3, 4, 567)));
+            Assert.Equal("976.6 KB/sec", CYDANO.Business.Components.Downloader.Helpers.StringHelper.SpeedToString(1000000));
+        }
+
+        [Fact]
         public void InfoOfAWebItemNamesItsService()
         {
             var item = new MainGridViewItem { Url = "http://www.youtube.com/watch?v=abc", SolutionId = MovieFinderSolutionId.Youtube };
@@ -61,6 +72,10 @@ namespace CYDANO.Tests
             Assert.Equal(CountPackets(movie, "v"), lines.Count(line => line.StartsWith("type=video, ")));
             Assert.Equal(CountPackets(movie, "a"), lines.Count(line => line.StartsWith("type=audio, ")));
             Assert.Equal(lines.Length, lines.Count(line => line.StartsWith("type=video, ") || line.StartsWith("type=audio, ")));
+
+            // a dump that can't be written leaves the movie closed
+            Assert.Throws<DirectoryNotFoundException>(() => MediaInfoHelper.DumpPackets(movie, Path.Combine(folder, "missing", "dump.txt")));
+            Assert.DoesNotContain(movie, new DirectoryInfo("/proc/self/fd").GetFiles().Select(descriptor => descriptor.LinkTarget));
         }
 
         private static int CountPackets(string movie, string stream)
@@ -106,6 +121,17 @@ namespace CYDANO.Tests
 
             TestMedia.Wait(done);
             Assert.True(new FileInfo(image).Length > 0);
+
+            // a missing source whose path names a video is an error, not a screenshot
+            var failing = new FFMpegWrapper(string.Format("-i \"{0}\" -ss 1 -vframes 1 -f image2 \"{1}\"", Path.Combine(folder, "video", "missing.mp4"), image), -1) { GettingScreenshot = true };
+            bool shot = false;
+            var ended = new ManualResetEventSlim();
+            failing.ScreenshotDone += (sender, e) => shot = true;
+            failing.WorkCompleated += (sender, result) => ended.Set();
+            failing.RunAsync();
+            TestMedia.Wait(ended);
+            Assert.False(shot);
+            Assert.IsType<FFMpegShellFileNotFoundException>(failing.Exception);
         }
     }
 }

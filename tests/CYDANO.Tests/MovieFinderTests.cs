@@ -79,6 +79,12 @@ namespace CYDANO.Tests
             Assert.Equal(MovieUrl("finder3", "18"), movie.MovieUrl);
             Assert.Equal("From the info", movie.Name);
             Assert.Equal("Unknown", movie.Description);
+
+            // a partner page whose media info can't be had falls back to the old page's flash vars
+            url = "http://www.youtube.com/watch?v=finder4";
+            SiteServer.Instance.Serve(url, "<script>var swfConfig = {\"args\": {\"partnerid\": \"2\", \"mediaid\": \"espn4\"}};</script>" +
+                "<embed src=\"watch_fullscreen?fs=1&video_id=finder4&t=tok&hl=en';\">");
+            Assert.Equal("http://youtube.com/get_video?fs=1&video_id=finder4&hl=en&t=tok", MovieFinder.GetMovie(url, false).MovieUrl);
         }
     }
 }

@@ -86,6 +86,11 @@ namespace CYDANO.Tests
             Assert.Throws<InvalidOperationException>(() => repository.Delete("other"));
             Assert.Throws<InvalidOperationException>(() => ProfileHelper.ValidateProfile(new Profile()));
             Assert.Equal(2, repository.GetAll().Count);
+
+            // a damaged file is refused, not replaced by the new profile alone
+            File.WriteAllText(FileHelper.GetProfileXmlFilename(), "<ProfileCollection><Profile>");
+            Assert.Throws<InvalidOperationException>(() => repository.Add(UserProfile("other")));
+            Assert.Equal("<ProfileCollection><Profile>", File.ReadAllText(FileHelper.GetProfileXmlFilename()));
         }
 
         [Fact]

@@ -141,6 +141,12 @@ namespace CYDANO.Tests
                     "<script src=\"http://vids.myspace.com/services/player.js\"></script>"),
                 "http://content.myspace.example/7308101.flv", "My's Space", "My's Space");
             Assert.Null(new MySpaceSolution().GetMovie("http://vids.myspace.com/index.cfm?fuseaction=vids", string.Empty));
+
+            // an item without a title still gives its movie
+            SiteServer.Instance.Serve("http://mediaservices.myspace.com/services/rss.ashx?cb=&type=video&videoID=7308102",
+                "<rss xmlns:media=\"http://search.yahoo.com/mrss/\"><channel><item><media:content url=\"http://content.myspace.example/7308102.flv\" /></item></channel></rss>");
+            AssertMovie(new MySpaceSolution().GetMovie("http://vids.myspace.com/index.cfm?fuseaction=vids.individual&videoid=7308102", string.Empty),
+                "http://content.myspace.example/7308102.flv", string.Empty, string.Empty);
         }
 
         [Fact]
@@ -170,11 +176,11 @@ namespace CYDANO.Tests
         [Fact]
         public void StreetFireReadsThePlayerData()
         {
-            const string url = "http://www.streetfire.net/video/clip_7311.htm";
+            const string url = "http://www.streetfire.net/video/clip_7311.htm?from=home&list=1";
             SiteServer.Instance.Serve("http://videos.streetfire.net/handlers/SFAsysPlayer_GetData.ashx?playerinfo=" +
                 "%7B%20id:%27null%27,%20mode:%27stdvideo_from_id%27,%20note:%27true%27,%20pno:%27-1%27,%20cfg:%274482%27," +
                 "%20playlistid:%27-1%27,%20video:%27sf7311%27,%20album:%27null%27,%20photo:%27null%27,%20overlay:%27null%27," +
-                "%20conurl:%27" + url + "%27,%20condomain:%27" + url + "%27,%20watchedlist:%27%27%20%7D",
+                "%20conurl:%27" + Uri.EscapeDataString(url) + "%27,%20condomain:%27" + Uri.EscapeDataString(url) + "%27,%20watchedlist:%27%27%20%7D",
                 "<rss xmlns:media=\"http://search.yahoo.com/mrss/\" xmlns:sf=\"http://streetfire.example/ns\"><channel><item>" +
                 "<title>Cars & Bikes</title><sf:mediapath>http://video.streetfire.net/7311.flv</sf:mediapath>" +
                 "<media:title>Cars%2C  bikes</media:title><media:description>Fast\r\nones</media:description></item></channel></rss>");

@@ -156,6 +156,7 @@ namespace CYDANO.Tests
             Run run = Start(GuiTasksHelper.ConvertGridItemsToTasks(new[] { WebItem(1, url) }, copyToMp4, folder));
             TestMedia.Wait(run.Done);
 
+            Assert.False(run.Result.Success);
             string error = Assert.Single(run.Events);
             Assert.StartsWith("error 1 Downloaded mediafile corrupted", error);
             Assert.False(File.Exists(Path.Combine(folder, "web movie.mp4")));

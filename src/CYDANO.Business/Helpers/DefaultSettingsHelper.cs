@@ -94,7 +94,6 @@ namespace CYDANO.Business.Helpers
 			    new Framerate( new Rational( 50, 1 ) ),
 			    new Framerate( new Rational( 60000, 1001 ) ),
 			    new Framerate( new Rational( 60, 1 ) ),
-			    new Framerate( new Rational( 15, 1 ) ),
 			    new Framerate( new Rational( 5, 1 ) ),
 			    new Framerate( new Rational( 10, 1 ) ),
 			    new Framerate( new Rational( 12, 1 ) ),

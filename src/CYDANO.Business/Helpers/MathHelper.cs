@@ -20,6 +20,8 @@ namespace CYDANO.Business.Helpers
         public static int GetSpeed(DateTime downloadingStartTime, long bytesDownloaded)
         {
             TimeSpan diff = DateTime.Now.Subtract(downloadingStartTime);
+            if (diff.Ticks == 0)
+                return 0;
             int speed = (int)((double)bytesDownloaded / diff.TotalSeconds);
             return speed;
         }

@@ -20,51 +20,61 @@ namespace CYDANO.Business.Helpers
 
             var packet_ptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(AVPacket)));
 
-            if (System.IO.File.Exists(outputFilename))
+            System.IO.StreamWriter oSw = null;
+            try
             {
-                System.IO.File.Delete(outputFilename);
-            }
-
-            var oFs = new System.IO.FileStream(outputFilename, System.IO.FileMode.CreateNew);
-            var oSw = new System.IO.StreamWriter(oFs);
-
-
-            var format_ptr = reader.FormatContextPtr;
-
-            var hasVideo = reader.HasVideoStream;
-            var hasAudio = reader.HasAudioStream;
-
-            var videoStreamIndex = hasVideo ? reader.GetVideoStreamIndex() : -1;
-            var audioStreamIndex = hasAudio ? reader.GetAudioStreamIndex() : -1;
-
-
-            while (AVLibInterop.av_read_frame(format_ptr, packet_ptr) >= 0)
-            {
-                var packet = MarshalHelper.PtrToAVPacket(packet_ptr);
-                var type = packet.stream_index.ToString();
-                if (hasVideo && packet.stream_index == videoStreamIndex)
+                if (System.IO.File.Exists(outputFilename))
                 {
-                    type = "video";
-                }
-                if (hasAudio && packet.stream_index == audioStreamIndex)
-                {
-                    type = "audio";
+                    System.IO.File.Delete(outputFilename);
                 }
 
+                var oFs = new System.IO.FileStream(outputFilename, System.IO.FileMode.CreateNew);
+                oSw = new System.IO.StreamWriter(oFs);
 
-                oSw.WriteLine(string.Format("type={5}, dts={0}, pts={1}, size={2}, duration = {3}, convergence_duration = {4}",
-                                            packet.dts,
-                                            packet.pts,
-                                            packet.size,
-                                            packet.duration,
-                                            packet.convergence_duration,
-                                            type));
 
-                AVLibInterop.av_free_packet(packet_ptr);
+                var format_ptr = reader.FormatContextPtr;
+
+                var hasVideo = reader.HasVideoStream;
+                var hasAudio = reader.HasAudioStream;
+
+                var videoStreamIndex = hasVideo ? reader.GetVideoStreamIndex() : -1;
+                var audioStreamIndex = hasAudio ? reader.GetAudioStreamIndex() : -1;
+
+
+                while (AVLibInterop.av_read_frame(format_ptr, packet_ptr) >= 0)
+                {
+                    var packet = MarshalHelper.PtrToAVPacket(packet_ptr);
+                    var type = packet.stream_index.ToString();
+                    if (hasVideo && packet.stream_index == videoStreamIndex)
+                    {
+                        type = "video";
+                    }
+                    if (hasAudio && packet.stream_index == audioStreamIndex)
+                    {
+                        type = "audio";
+                    }
+
+
+                    oSw.WriteLine(string.Format("type={5}, dts={0}, pts={1}, size={2}, duration = {3}, convergence_duration = {4}",
+                                                packet.dts,
+                                                packet.pts,
+                                                packet.size,
+                                                packet.duration,
+                                                packet.convergence_duration,
+                                                type));
+
+                    AVLibInterop.av_free_packet(packet_ptr);
+                }
             }
-
-            oSw.Close();
-            reader.Close();
+            finally
+            {
+                if (oSw != null)
+                {
+                    oSw.Close();
+                }
+                reader.Close();
+                Marshal.FreeHGlobal(packet_ptr);
+            }
 
         }
 

@@ -269,7 +269,7 @@ namespace CYDANO.Business.Helpers
 
             foreach (string qualifier in qualifiers)
             {
-                if (bytes > divider)
+                if (bytes >= divider)
                 {
                     return string.Format("{0:##.##} {1}",
                        (decimal)bytes / (decimal)divider, qualifier);
@@ -294,7 +294,7 @@ namespace CYDANO.Business.Helpers
 
             foreach (string qualifier in qualifiers)
             {
-                if (bitrate > divider)
+                if (bitrate >= divider)
                 {
                     return string.Format("{0:##.##} {1}",
                        (decimal)bitrate / (decimal)divider, qualifier);
@@ -328,7 +328,7 @@ namespace CYDANO.Business.Helpers
 
             string timeString = timeSpan.ToString();
 
-            int index = timeString.IndexOf(".");
+            int index = timeString.IndexOf(".", timeString.LastIndexOf(':'));
             int hundredthsLength = index + 3;
 
             if (index >= 0 && timeString.Length > hundredthsLength)

@@ -72,14 +72,16 @@ namespace CYDANO.Business.Helpers
             webRequest.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
             try
             {
-                var webResponse = (HttpWebResponse)webRequest.GetResponse();
-                var responseStream = webResponse.GetResponseStream();
-                if (responseStream == null) throw new Exception("Can't get web response stream");
-                var responseStreamReader = new StreamReader(responseStream);
-                string webResponseStr = responseStreamReader.ReadToEnd();
-                responseStreamReader.Close();
-                webResponse.Close();
-                return webResponseStr;
+                using (var webResponse = (HttpWebResponse)webRequest.GetResponse())
+                {
+                    var responseStream = webResponse.GetResponseStream();
+                    if (responseStream == null) throw new Exception("Can't get web response stream");
+                    var responseStreamReader = new StreamReader(responseStream);
+                    string webResponseStr = responseStreamReader.ReadToEnd();
+                    responseStreamReader.Close();
+                    webResponse.Close();
+                    return webResponseStr;
+                }
             }
             catch (Exception)
             {

@@ -27,14 +27,15 @@ namespace CYDANO.Business.Repositories
                 throw new InvalidOperationException("Profile name is empty or null");
 
             var profileCollection = GetAll();
-            if (profileCollection != null)
-                foreach (Profile p in profileCollection)
-                    if (p.Name == profile.Name)
-                        throw new InvalidOperationException(string.Format("Profile with the same name already exists: \"{0}\"", profile.Name));
+            if (profileCollection == null)
+                throw new InvalidOperationException("Can't open profiles xml");
+
+            foreach (Profile p in profileCollection)
+                if (p.Name == profile.Name)
+                    throw new InvalidOperationException(string.Format("Profile with the same name already exists: \"{0}\"", profile.Name));
 
             var newProfileCollection = new ProfileCollection();
-            if (profileCollection != null)
-                newProfileCollection.AddRange(profileCollection);
+            newProfileCollection.AddRange(profileCollection);
 
             newProfileCollection.Add(profile);
             WriteProfilesToXml(newProfileCollection);

@@ -239,13 +239,20 @@ namespace CYDANO.Business.Components.Converter
             AVFormatContext formatContext = mediaFileContextAccessor().GetFormatContext();
             DurationHelper.GetStartAndDuration(convertationSettings.OtherSettings.StartTime, convertationSettings.OtherSettings.EndTime, formatContext.start_time, formatContext.duration, out startTime, out duration);
 
-            string arguments = this.GetArgumentsString(mediaFileContextAccessor);
-            if (this.sourceMediaFileContext != null)
+            string arguments;
+            try
             {
-                // this.sourceMediaFileContext закрывается потому, что его назначение в конвертере - только 
-                // предоставлять данные для создания параметров конвертации. В случае успешной инициализации
-                // параметров он больше не требуется
-                this.sourceMediaFileContext.Close();
+                arguments = this.GetArgumentsString(mediaFileContextAccessor);
+            }
+            finally
+            {
+                if (this.sourceMediaFileContext != null)
+                {
+                    // this.sourceMediaFileContext закрывается потому, что его назначение в конвертере - только 
+                    // предоставлять данные для создания параметров конвертации. После инициализации
+                    // параметров, успешной или нет, он больше не требуется
+                    this.sourceMediaFileContext.Close();
+                }
             }
 
             this.ffmpegWrapper = new FFMpegWrapper(arguments, duration * 100);
@@ -362,7 +369,7 @@ namespace CYDANO.Business.Components.Converter
                     // если в runtime (например, проецируется в массовой конвертации) попался другой тип файла (в котором видео-поток зарезервирован, а использован, допустим, аудио-поток), то "-vn", так как видео-поток уже есть, а параметры этого потока неизвестны
                     if (videoSettings.CodecId == VideoCodecId.SameAsSource)
                     {
-                        return "- vn";
+                        return "-vn ";
                     }
                 }
                 else
@@ -553,7 +560,7 @@ namespace CYDANO.Business.Components.Converter
                     // если в runtime (например, проецируется в массовой конвертации) попался другой тип файла (в котором аудио-поток зарезервирован, а использован, допустим, видео-поток), то "-an", так как аудио-поток уже есть, а параметры этого потока неизвестны
                     if (audioSettings.CodecId == AudioCodecId.SameAsSource)
                     {
-                        return "- an";
+                        return "-an ";
                     }
                 }
                 else

@@ -172,6 +172,7 @@ namespace CYDANO.Business.Components.Downloader
 
 			if (responseStream == null)
 			{
+				response.Close();
 				exception = new SectionDownloaderException("Can't get response stream");
 				return;
 			}
@@ -181,51 +182,56 @@ namespace CYDANO.Business.Components.Downloader
 			var downloadedBytes = new byte[4096];
 			int bytesDownloaded;
 
-			do
+			try
 			{
-				bytesDownloaded = responseStream.Read(downloadedBytes, 0, downloadedBytes.Length);
-
-				if (bytesDownloaded <= 0)
+				do
 				{
-					break;
-				}
+					bytesDownloaded = responseStream.Read(downloadedBytes, 0, downloadedBytes.Length);
 
-				FileProxy.WriteToFile(targetFileName, start + bytesDownloadedInTotal, downloadedBytes, bytesDownloaded);
-
-				bytesDownloadedInTotal += bytesDownloaded;
-
-				var percentsCompleated = responseData.ContentLength.HasValue ? (int?)Convert.ToInt32(MathHelper.GetPercents(bytesDownloadedInTotal, responseData.ContentLength.Value)) : null;
-
-				lock (progressLock)
-				{
-					var doDownload = true;
-
-					if (SectionDownloaderCallback != null)
-					{
-						SectionDownloaderCallback(this, sectionId, bytesDownloadedInTotal, out doDownload);
-					}
-
-					var progressData = new SectionDownloadingProgress(sectionId, bytesDownloadedInTotal, percentsCompleated);
-
-					((BackgroundWorker)sender).ReportProgress(-1, progressData);
-
-					Monitor.Wait(progressLock);
-
-					if (!doDownload)
+					if (bytesDownloaded <= 0)
 					{
 						break;
 					}
+
+					FileProxy.WriteToFile(targetFileName, start + bytesDownloadedInTotal, downloadedBytes, bytesDownloaded);
+
+					bytesDownloadedInTotal += bytesDownloaded;
+
+					var percentsCompleated = responseData.ContentLength.HasValue ? (int?)Convert.ToInt32(MathHelper.GetPercents(bytesDownloadedInTotal, responseData.ContentLength.Value)) : null;
+
+					lock (progressLock)
+					{
+						var doDownload = true;
+
+						if (SectionDownloaderCallback != null)
+						{
+							SectionDownloaderCallback(this, sectionId, bytesDownloadedInTotal, out doDownload);
+						}
+
+						var progressData = new SectionDownloadingProgress(sectionId, bytesDownloadedInTotal, percentsCompleated);
+
+						((BackgroundWorker)sender).ReportProgress(-1, progressData);
+
+						Monitor.Wait(progressLock);
+
+						if (!doDownload)
+						{
+							break;
+						}
+					}
+				}
+				while (!((BackgroundWorker)sender).CancellationPending);
+
+				if (((BackgroundWorker)sender).CancellationPending)
+				{
+					e.Cancel = true;
 				}
 			}
-			while (!((BackgroundWorker)sender).CancellationPending);
-
-			if (((BackgroundWorker)sender).CancellationPending)
+			finally
 			{
-				e.Cancel = true;
+				responseStream.Close();
+				response.Close();
 			}
-
-			responseStream.Close();
-			response.Close();
 		}
 
 		private void DownloadWorkerRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)

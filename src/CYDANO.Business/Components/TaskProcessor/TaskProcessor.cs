@@ -351,14 +351,15 @@ namespace CYDANO.Business.Components.TaskProcessor
                     task.DownloadingPercents = 100;
                     task.LocalSource = new LocalSource(task.WebSource.TargetFilename);
                     
-                    if (ValidateAfterDownload(task) && task.Projections != null && task.Projections.Count > 0)
+                    bool validated = ValidateAfterDownload(task);
+                    if (validated && task.Projections != null && task.Projections.Count > 0)
                     {
                         RunConverting(task);
                     }
 
                     if (runningComponents.Count == 0)
                     {
-                        DoWorkCompleated(true);
+                        DoWorkCompleated(validated);
                     }
                     return;
                 }

@@ -200,7 +200,7 @@ namespace CYDANO.Business.ConsoleWrappers.FFMpegWrapper
                     Exception = new FFMpegShellException("Output file does not contain any stream");
                     break;
                 case FFMpegWrapperMessageType.IncorrectValue:
-                    Exception = new FFMpegShellFileNotFoundException(args[0]);
+                    Exception = new FFMpegShellException(string.Format("Incorrect value for {0}", args[0]));
                     break;
                 case FFMpegWrapperMessageType.OutputStreamHeader:
                     outputStreamHeaderReceived = true;
@@ -416,7 +416,7 @@ namespace CYDANO.Business.ConsoleWrappers.FFMpegWrapper
             MessageReceived(this, FFMpegWrapperMessageType.Unknown, null);
         }
 
-        private static readonly Regex screenshotReceivedRegex = new Regex(@"video:*");
+        private static readonly Regex screenshotReceivedRegex = new Regex(@"^video:");
         #endregion
 
 

@@ -10,11 +10,11 @@ namespace CYDANO.Business.Components.Downloader.Helpers
 			}
 			else if (speed < 1048576)
 			{
-				return string.Format("{0} KB/sec", (speed * 0.001f).ToString("0.0"));
+				return string.Format("{0} KB/sec", (speed / 1024f).ToString("0.0"));
 			}
 			else
 			{
-				return string.Format("{0} MB/sec", (speed * 0.000001f).ToString("0.0"));
+				return string.Format("{0} MB/sec", (speed / 1048576f).ToString("0.0"));
 			}
 		}
 	}

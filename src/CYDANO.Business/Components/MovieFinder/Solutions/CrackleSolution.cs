@@ -22,7 +22,8 @@ namespace CYDANO.Business.Components.MovieFinder.Solutions
 					return null;
 				}
 
-				return GenerateMovie("id=" + GetId(fpl));
+				var playlistVideoId = GetId(fpl);
+				return string.IsNullOrEmpty(playlistVideoId) ? null : GenerateMovie("id=" + playlistVideoId);
 			}
 			return GenerateMovie("id=" + id);
 		}

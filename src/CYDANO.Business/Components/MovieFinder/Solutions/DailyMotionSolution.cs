@@ -46,13 +46,14 @@ namespace CYDANO.Business.Components.MovieFinder.Solutions
                     oWebRequest.UserAgent = "Mozilla/4.0 (compatible; MSIE 7.0; Windows NT 6.0; GTB6.4; SLCC1; .NET CLR 2.0.50727; Media Center PC 5.0; InfoPath.2; .NET CLR 3.5.21022; .NET CLR 3.5.30729; .NET CLR 3.0.30618)";
                     oWebRequest.Accept = "*/*";
 
-                    var oWebResponse = (HttpWebResponse) oWebRequest.GetResponse();
-
                     var doc = new XmlDocument();
-                    var reader = new StreamReader(oWebResponse.GetResponseStream());
+                    using (var oWebResponse = (HttpWebResponse) oWebRequest.GetResponse())
+                        {
+                        var reader = new StreamReader(oWebResponse.GetResponseStream());
 
-                    doc.LoadXml(reader.ReadToEnd());
-                    reader.Close();
+                        doc.LoadXml(reader.ReadToEnd());
+                        reader.Close();
+                        }
 
                     string tvigleUrl = doc.GetElementsByTagName("video")[0].Attributes["videoLink"].Value;
 

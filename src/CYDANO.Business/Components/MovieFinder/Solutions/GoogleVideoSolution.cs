@@ -48,10 +48,11 @@ namespace CYDANO.Business.Components.MovieFinder.Solutions
             var request = (HttpWebRequest) WebRequest.Create(GetGoogleRequestUrl(docIdString));
             request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
 
-            var reader = new StreamReader(request.GetResponse().GetResponseStream());
-
-            string content = reader.ReadToEnd();
-            reader.Close();
+            string content;
+            using (var reader = new StreamReader(request.GetResponse().GetResponseStream()))
+                {
+                content = reader.ReadToEnd();
+                }
 
             // Contains success node, apparently not needed:
             new Regex("\"success\":true").IsMatch(content);

@@ -79,7 +79,7 @@ namespace CYDANO.Business.Components.MovieFinder.Solutions
                     movie.MovieUrl = mediaContentUrl;
                     }
 
-                movie.Name = doc.GetElementsByTagName("item")[0]["title"].InnerText;
+                movie.Name = doc.GetElementsByTagName("item")[0]?["title"]?.InnerText ?? string.Empty;
                 movie.Name = HtmlCleaningHelper.CleanString(movie.Name);
                 movie.Description = movie.Name;
 

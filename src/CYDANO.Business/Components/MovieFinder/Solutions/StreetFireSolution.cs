@@ -40,7 +40,7 @@ namespace CYDANO.Business.Components.MovieFinder.Solutions
 
                 // Generate the dynamic URL
                 string dynUrl = "http://videos.streetfire.net/handlers/SFAsysPlayer_GetData.ashx?playerinfo={%20id:%27null%27,%20mode:%27stdvideo_from_id%27,%20note:%27true%27,%20pno:%27-1%27,%20cfg:%274482%27,%20playlistid:%27-1%27,%20video:%27" + video + "%27,%20album:%27null%27,%20photo:%27null%27,%20overlay:%27null%27,%20conurl:%27" + 
-                    url + "%27,%20condomain:%27" + url + "%27,%20watchedlist:%27%27%20}";
+                    Uri.EscapeDataString(url) + "%27,%20condomain:%27" + Uri.EscapeDataString(url) + "%27,%20watchedlist:%27%27%20}";
 
                 // The URL responds with XML, load it into the doc
                 var doc = new XmlDocument();

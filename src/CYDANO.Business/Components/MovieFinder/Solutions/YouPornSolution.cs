@@ -100,9 +100,11 @@ namespace CYDANO.Business.Components.MovieFinder.Solutions
             var request = (HttpWebRequest) WebRequest.Create(url);
             request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
 
-            var streamReader = new StreamReader(request.GetResponse().GetResponseStream());
-
-            var infoBuffer = streamReader.ReadToEnd();
+            string infoBuffer;
+            using (var streamReader = new StreamReader(request.GetResponse().GetResponseStream()))
+            {
+                infoBuffer = streamReader.ReadToEnd();
+            }
 
             if (string.IsNullOrEmpty(infoBuffer))
             {

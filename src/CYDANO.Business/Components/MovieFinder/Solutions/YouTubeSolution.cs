@@ -151,7 +151,7 @@ namespace CYDANO.Business.Components.MovieFinder.Solutions
                 {
                     string mediaInfo = GetESPNInfo(mediaId);
                     var r = new Regex(@"\<asseturl.+?\>\<!\[CDATA\[(.+?)\]\]\>\<\/asseturl\> ");
-                    Match m = r.Match(mediaInfo);
+                    Match m = r.Match(mediaInfo ?? string.Empty);
                     if (m.Success)
                     {
                         string tempUrl = m.Groups[1].Value;
